@@ -96,7 +96,7 @@ public partial class Main : MonoBehaviour
 		return (float)Level/(LevelsCount-1);
 	}
 	
-	private void InstantiateRace(bool NewRaceSpline){
+	private void InstantiateRace(bool NewRaceSpline = false){
 		RaceStartTimerTime = RaceStartTimerTimePeriod+1;
 		NewRecordFlashingTime = 0f;
 		NewRecordDone = false;

@@ -243,7 +243,7 @@ public partial class Main: MonoBehaviour {
 		OpponentCarsCount = cc;
 	}
 
-	private void SetCarToMainMenu(bool m) {
+	private void SetCarToMainMenu(bool m = true) {
 
 		if (m) {
 			// position
@@ -260,7 +260,7 @@ public partial class Main: MonoBehaviour {
 		SetOpponentsCarsActiveness (!m);
 	}
 
-	private void UpdateCarShadow(int CarNumber, bool DistanceCheck) {
+	private void UpdateCarShadow(int CarNumber, bool DistanceCheck = true) {
 		if ((DistanceCheck && Vector3.Distance(Camera.main.transform.position,Car[CarNumber].cTransform.position) < CarShadowLodDistance) || !DistanceCheck) {
 			if (Car[CarNumber].cTransform.gameObject.activeSelf) {
 				Car[CarNumber].shadow.eulerAngles = new Vector3(0.0f,Car[CarNumber].cTransform.eulerAngles.y,0.0f);
