@@ -167,6 +167,7 @@ namespace UnityEngine
         public float intensity = 1f;
         public LightShadows shadows;
         public float shadowStrength = 1f;
+        public int cullingMask = -1;
     }
 
     public enum TextAnchor

@@ -550,7 +550,11 @@ namespace UnityEngine
             pixels = new Color32[width * height];
         }
 
-        public Color32[] GetPixels32()
+        public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear) : this(width, height, format, mipmap)
+        {
+        }
+
+        public Color32[] GetPixels32(int miplevel = 0)
         {
             return (Color32[])pixels.Clone();
         }

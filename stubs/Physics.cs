@@ -143,6 +143,14 @@ namespace UnityEngine
         Extrapolate
     }
 
+    public enum RigidbodyConstraints
+    {
+        None = 0,
+        FreezePosition = 14,
+        FreezeRotation = 112,
+        FreezeAll = 126
+    }
+
     public enum CollisionDetectionMode
     {
         Discrete,
@@ -174,6 +182,7 @@ namespace UnityEngine
         public Vector3 centerOfMass;
         public RigidbodyInterpolation interpolation;
         public CollisionDetectionMode collisionDetectionMode;
+        public RigidbodyConstraints constraints;
 
         public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
         {

@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts the game as the example does and runs typed commands; Show's lines come back by name.
+/// </summary>
+public class Run
+{
+    public readonly StringWriter Output = new StringWriter();
+    public readonly Session Session;
+    public readonly string Prefs;
+
+    public Run(string prefs = null, RuntimePlatform platform = RuntimePlatform.LinuxPlayer)
+    {
+        Prefs = prefs ?? Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N") + ".txt");
+        Session = new Session(Output, 1280, 720, platform, Prefs);
+    }
+
+    public Run Do(params string[] commands)
+    {
+        foreach (string c in commands)
+        {
+            Session.Execute(c);
+        }
+        return this;
+    }
+
+    /// <summary>Runs show and returns the value of the named line.</summary>
+    public string Show(string name)
+    {
+        Output.GetStringBuilder().Clear();
+        Session.Execute("show");
+        foreach (string line in Output.ToString().Split('\n'))
+        {
+            if (line.StartsWith(name + ": "))
+            {
+                return line.Substring(name.Length + 2).TrimEnd('\r');
+            }
+        }
+        return null;
+    }
+}
