@@ -243,12 +243,17 @@ public class Session
                 }
             }
             Transform tr = o is Main.TextPlane tp ? tp.tPlane : o is TouchControl.TouchButtonClass tb ? tb.bTransform : o as Transform;
-            if (tr != null && tr.gameObject.layer == layer && tr.gameObject.activeInHierarchy && tr.renderer != null && !names.Contains(tr.name))
+            if (tr != null && OnLayer(tr, layer) && tr.gameObject.activeInHierarchy && tr.renderer != null && !names.Contains(tr.name))
             {
                 names.Add(tr.name);
             }
         }
         return names;
+    }
+
+    static bool OnLayer(Transform t, int layer)
+    {
+        return t != null && (t.gameObject.layer == layer || OnLayer(t.parent, layer));
     }
 
     /// <summary>Prints what the screen shows, one "name: value" a line.</summary>

@@ -13,11 +13,23 @@ namespace UnityEngine
     /// </summary>
     public static class Resources
     {
-        /// <summary>The assets folder; the host sets it.</summary>
-        public static string Root;
+        static string root;
         static Dictionary<string, Object> assets = new Dictionary<string, Object>();
         static Dictionary<string, Mesh> meshes = new Dictionary<string, Mesh>();
         static Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
+
+        /// <summary>The assets folder; the host sets it at each start of the program, and the assets are read anew.</summary>
+        public static string Root
+        {
+            get { return root; }
+            set
+            {
+                root = value;
+                assets.Clear();
+                meshes.Clear();
+                shaders.Clear();
+            }
+        }
 
         /// <summary>
         /// The asset at path, the same object on every call; null where there is none.
