@@ -159,6 +159,7 @@ public class Helpers : MonoBehaviour
     }
 	public static void MeshToFile(MeshFilter mf, string filename, string meshName) 
 	{
+		System.IO.File.WriteAllText(filename, MeshToString(mf, meshName));
 	}	
 	
 	

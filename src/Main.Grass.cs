@@ -54,7 +54,7 @@ public partial class Main : MonoBehaviour
 
         Helpers.CombineChildren(GrassTransforms, GrassMaterial);
 
-        return GrassTransform.gameObject;
+        return GrassTransforms[0].gameObject;
     }
 
     /// <summary>
