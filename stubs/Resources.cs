@@ -116,7 +116,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Builds an asset tree from prefab lines: the first line is the root, children are indented
-        /// one space deeper than their parent, and "NAME: COMPONENT..." adds components.
+        /// one space deeper than their parent, "NAME: COMPONENT..." adds components, and "!NAME" is inactive.
         /// </summary>
         static GameObject Prefab(string[] lines)
         {
@@ -127,7 +127,8 @@ namespace UnityEngine
                 string s = l.TrimStart(' ');
                 int d = l.Length - s.Length;
                 string[] p = s.Split(':');
-                GameObject g = new GameObject(p[0]);
+                GameObject g = new GameObject(p[0].TrimStart('!'));
+                g.SetActive(!p[0].StartsWith("!"));
                 if (d > 0)
                 {
                     g.transform.parent = up[d - 1];
