@@ -173,7 +173,7 @@ namespace UnityEngine
     {
         public Vector3 velocity;
         public Vector3 angularVelocity;
-        public bool isKinematic;
+        bool kinematic;
         public float mass = 1f;
         public float drag;
         public float angularDrag = 0.05f;
@@ -184,6 +184,21 @@ namespace UnityEngine
         public CollisionDetectionMode collisionDetectionMode;
         public RigidbodyConstraints constraints;
 
+        /// <summary>A body made kinematic stops: its velocities become zero.</summary>
+        public bool isKinematic
+        {
+            get { return kinematic; }
+            set
+            {
+                kinematic = value;
+                if (value)
+                {
+                    velocity = Vector3.zero;
+                    angularVelocity = Vector3.zero;
+                }
+            }
+        }
+
         public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
         {
             float dt = Time.fixedDeltaTime;
@@ -192,7 +207,7 @@ namespace UnityEngine
 
         internal void Step(float dt)
         {
-            if (isKinematic)
+            if (kinematic)
             {
                 return;
             }

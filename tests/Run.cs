@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -29,18 +30,23 @@ public class Run
         return this;
     }
 
-    /// <summary>Runs show and returns the value of the named line.</summary>
-    public string Show(string name)
+    /// <summary>Runs show and returns its lines by name.</summary>
+    public Dictionary<string, string> Show()
     {
         Output.GetStringBuilder().Clear();
         Session.Execute("show");
-        foreach (string line in Output.ToString().Split('\n'))
+        Dictionary<string, string> lines = new Dictionary<string, string>();
+        foreach (string line in Output.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries))
         {
-            if (line.StartsWith(name + ": "))
-            {
-                return line.Substring(name.Length + 2).TrimEnd('\r');
-            }
+            int i = line.IndexOf(": ");
+            lines[line.Substring(0, i)] = line.Substring(i + 2).TrimEnd('\r');
         }
-        return null;
+        return lines;
+    }
+
+    /// <summary>Runs show and returns the value of the named line.</summary>
+    public string Show(string name)
+    {
+        return Show()[name];
     }
 }
