@@ -35,6 +35,7 @@ public static class Program
             }
         }
         Session s = new Session(Console.Out, width, height, platform, prefs);
+        s.Start();
         string line;
         while (!s.Quit && (line = Console.ReadLine()) != null)
         {

@@ -18,7 +18,7 @@ public class Session
     static Dictionary<FieldInfo, object> initial;
 
     /// <summary>
-    /// Starts the program: the host's settings, fresh game state and the scene's one object.
+    /// Loads the program: the host's settings and fresh game state.
     /// </summary>
     public Session(TextWriter output, int width = 1280, int height = 720, RuntimePlatform platform = RuntimePlatform.LinuxPlayer, string prefs = "playerprefs.txt", string resources = null)
     {
@@ -39,6 +39,13 @@ public class Session
         Input.Axes.Clear();
         Input.KeysDown.Clear();
         ResetGameState();
+    }
+
+    /// <summary>
+    /// Creates the scene's one object, the camera with Main, and runs the first frame (Main's Start).
+    /// </summary>
+    public void Start()
+    {
         GameObject camera = new GameObject("Main Camera");
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();

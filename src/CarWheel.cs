@@ -22,7 +22,8 @@ public class CarWheel : MonoBehaviour
             return;
         }
         Transform car = transform.parent;
-        Vector3 side = car.TransformDirection(Vector3.right);
+        //Sideways along the ground: the grip leaves the vertical velocity to the body
+        Vector3 side = Vector3.Cross(Vector3.up, car.forward).normalized;
         Vector3 v = body.velocity + Vector3.Cross(body.angularVelocity, transform.position - car.position);
         float slip = Vector3.Dot(v, side);
         body.velocity -= side * (slip * Mathf.Clamp(sidewaysForceFactor * SideGrip * Time.fixedDeltaTime, 0f, 1f));

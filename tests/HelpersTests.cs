@@ -172,8 +172,8 @@ public class InterfaceTests
     /// <summary>Left, right, bottom, top in the viewport of a plane of size s centred at p.</summary>
     static void Placed(Vector2 p, Vector2 s, Vector4 m)
     {
-        Vector4 e = new Vector4(p.x - s.x / 2, p.x + s.x / 2, p.y - s.y / 2, p.y + s.y / 2);
-        Assert.True((e - m).magnitude < 1e-4f, "expected " + e + ", measured " + m);
+        float[] e = { p.x - s.x / 2, p.x + s.x / 2, p.y - s.y / 2, p.y + s.y / 2 }, g = { m.x, m.y, m.z, m.w };
+        Assert.True(e.Zip(g, (x, y) => System.Math.Abs(x - y)).Max() < 1e-4f, "expected " + string.Join(" ", e) + ", measured " + m);
     }
 
     [Fact]

@@ -88,12 +88,17 @@ public class RaceTests
         List<Vector3> m = new List<Vector3>(Main.RaceSplineMiddlePoints);
         Assert.True(m.Count > 30);
         Assert.True(Vector3.Distance(m[0], m[m.Count - 1]) < Main.RaceSplineSegmentWidth * 2f);
-        for (int i = 1; i < m.Count - 1; i++)
+        float w = Main.RaceSplineSegmentWidth;
+        Assert.All(m.Skip(1).Select((p, i) => FlatDistance(m[i], p)), d => Assert.InRange(d, 1f, w * 1.5f));
+        List<Vector3> v = Main.RaceSplineVertices;
+        Assert.Equal(0, v.Count % 4);
+        for (int i = 0; i + 4 < v.Count; i += 4)
         {
-            Assert.InRange(FlatDistance(m[i - 1], m[i]), Main.RaceSplineSegmentWidth * 0.5f, Main.RaceSplineSegmentWidth * 2f);
+            Assert.Equal(v[i + 2], v[i + 4]);
+            Assert.Equal(v[i + 3], v[i + 5]);
+            Assert.InRange(Vector3.Distance(v[i], v[i + 1]), Main.RaceSplineThickness * 0.5f, Main.RaceSplineThickness * 2f);
         }
-        Assert.Equal(0, Main.RaceSplineVertices.Count % 4);
-        Assert.All(Main.RaceSplineVertices, v => Assert.True(Mathf.Abs(v.x) < Main.TerrainSizeHalf && Mathf.Abs(v.z) < Main.TerrainSizeHalf));
+        Assert.All(v, p => Assert.True(Mathf.Abs(p.x) < Main.TerrainSizeHalf && Mathf.Abs(p.z) < Main.TerrainSizeHalf));
         Vector3 along = m[1] - m[0];
         foreach (Main.CarClass c in Main.Car.Where(c => c.cTransform.gameObject.activeSelf))
         {
@@ -278,10 +283,10 @@ public class RaceTests
         Assert.True(Drive(r, 8, () => Car.CarPassedCheckPointsCount == 2));
         Assert.Contains("sound CarTurbo", r.Show("host"));
         Assert.Equal(Main.TurboBoostMultiplier, Car.TurboBoost);
-        Drive(r, Main.TurboBoostTimePeriod - 0.4f, () => false, -1);
+        r.Do("axis Horizontal 0", "wait 1.6");
         Assert.Equal(Main.TurboBoostMultiplier, Car.TurboBoost);
         Assert.True(Speed(r) > 55f);
-        Drive(r, 0.6f, () => false, -1);
+        r.Do("wait 0.6");
         Assert.Equal(1f, Car.TurboBoost);
         Drive(r, 1.5f, () => false, -1);
         Assert.True(Speed(r) <= 50.5f);
@@ -293,8 +298,8 @@ public class RaceTests
         Run r = StartRace();
         Assert.True(Drive(r, 20, () => Main.CurrentScreen != Main.MenuScreens.Race));
         r.Do("wait 0.1");
-        Assert.Equal("RaceFinish", r.Show("screen"));
         Assert.Contains("sound CheckPoint2", r.Show("host"));
+        Assert.Equal("RaceFinish", r.Show("screen"));
         float t = F(r.Show("race time"));
         Assert.InRange(t, 15f, 16f);
         string time = "0:" + ((int)t).ToString("00");

@@ -15,10 +15,13 @@ public class Run
     public readonly Session Session;
     public readonly string Prefs;
 
-    public Run(string prefs = null, RuntimePlatform platform = RuntimePlatform.LinuxPlayer)
+    /// <summary>Starts the game; beforeStart sets what the engine's scene would have set before Main starts.</summary>
+    public Run(string prefs = null, RuntimePlatform platform = RuntimePlatform.LinuxPlayer, Action beforeStart = null)
     {
         Prefs = prefs ?? Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N") + ".txt");
         Session = new Session(Output, 1280, 720, platform, Prefs);
+        beforeStart?.Invoke();
+        Session.Start();
     }
 
     public Run Do(params string[] commands)
