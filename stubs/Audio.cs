@@ -50,7 +50,6 @@ namespace UnityEngine
         public float minDistance = 1f;
         public float maxDistance = 500f;
         public float dopplerLevel = 1f;
-        public bool mute;
         bool playing;
 
         public bool isPlaying
@@ -62,11 +61,6 @@ namespace UnityEngine
         {
             playing = true;
             Host.Requests.Add("sound " + (clip != null ? clip.name : "none"));
-        }
-
-        public void PlayOneShot(AudioClip c)
-        {
-            Host.Requests.Add("sound " + (c != null ? c.name : "none"));
         }
 
         public void Pause()
@@ -83,7 +77,6 @@ namespace UnityEngine
 
     public class AudioListener : Behaviour
     {
-        public static float volume = 1f;
     }
 
     /// <summary>
@@ -137,12 +130,6 @@ namespace UnityEngine
             return Values().ContainsKey(key);
         }
 
-        public static void DeleteKey(string key)
-        {
-            Values().Remove(key);
-            Save();
-        }
-
         public static void SetInt(string key, int v)
         {
             Set(key, v.ToString(CultureInfo.InvariantCulture));
@@ -151,16 +138,6 @@ namespace UnityEngine
         public static int GetInt(string key, int fallback = 0)
         {
             return Values().TryGetValue(key, out string v) && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) ? i : fallback;
-        }
-
-        public static void SetFloat(string key, float v)
-        {
-            Set(key, v.ToString("R", CultureInfo.InvariantCulture));
-        }
-
-        public static float GetFloat(string key, float fallback = 0f)
-        {
-            return Values().TryGetValue(key, out string v) && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : fallback;
         }
 
         public static void SetString(string key, string v)

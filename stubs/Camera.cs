@@ -25,8 +25,6 @@ namespace UnityEngine
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public int cullingMask = -1;
         public Color backgroundColor;
-        public float depth;
-
         public float aspect
         {
             get { return (float)Screen.width / Screen.height; }
@@ -69,17 +67,6 @@ namespace UnityEngine
             float k = orthographic ? 1f : v.z;
             Vector3 c = new Vector3((v.x - 0.5f) * 2f * h.x * k, (v.y - 0.5f) * 2f * h.y * k, v.z);
             return transform.position + transform.rotation * c;
-        }
-
-        public Vector3 WorldToScreenPoint(Vector3 p)
-        {
-            Vector3 v = WorldToViewportPoint(p);
-            return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 p)
-        {
-            return ViewportToWorldPoint(new Vector3(p.x / Screen.width, p.y / Screen.height, p.z));
         }
     }
 
@@ -136,11 +123,6 @@ namespace UnityEngine
         {
             return n == "" ? -1 : System.Array.IndexOf(Names(), n);
         }
-
-        public static string LayerToName(int i)
-        {
-            return Names()[i] ?? "";
-        }
     }
 
     public enum LightType
@@ -166,7 +148,6 @@ namespace UnityEngine
         public Color color = Color.white;
         public float intensity = 1f;
         public LightShadows shadows;
-        public float shadowStrength = 1f;
         public int cullingMask = -1;
     }
 

@@ -48,12 +48,6 @@ namespace UnityEngine
             set { uvs = (Vector2[])value.Clone(); }
         }
 
-        public Vector2[] uv2
-        {
-            get { return (Vector2[])uvs2.Clone(); }
-            set { uvs2 = (Vector2[])value.Clone(); }
-        }
-
         public Vector3[] normals
         {
             get { return (Vector3[])norms.Clone(); }
@@ -70,12 +64,6 @@ namespace UnityEngine
         {
             get { return (Color32[])cols.Clone(); }
             set { cols = (Color32[])value.Clone(); }
-        }
-
-        public Color[] colors
-        {
-            get { return Array.ConvertAll(cols, c => (Color)c); }
-            set { cols = Array.ConvertAll(value, c => (Color32)c); }
         }
 
         public int vertexCount
@@ -105,18 +93,6 @@ namespace UnityEngine
         {
             subMeshes[submesh] = (int[])t.Clone();
             RecalculateBounds();
-        }
-
-        public void Clear()
-        {
-            verts = new Vector3[0];
-            subMeshes = new List<int[]> { new int[0] };
-            uvs = new Vector2[0];
-            uvs2 = new Vector2[0];
-            norms = new Vector3[0];
-            tans = new Vector4[0];
-            cols = new Color32[0];
-            bounds = new Bounds();
         }
 
         public void RecalculateBounds()
@@ -384,13 +360,6 @@ namespace UnityEngine
             name = shader != null ? shader.name : "";
         }
 
-        public Material(Material source)
-        {
-            shader = source.shader;
-            name = source.name;
-            values = new Dictionary<string, object>(source.values);
-        }
-
         T Get<T>(string key, T fallback)
         {
             return values.TryGetValue(key, out object v) ? (T)v : fallback;
@@ -412,12 +381,6 @@ namespace UnityEngine
         {
             get { return GetTextureOffset("_MainTex"); }
             set { SetTextureOffset("_MainTex", value); }
-        }
-
-        public Vector2 mainTextureScale
-        {
-            get { return GetTextureScale("_MainTex"); }
-            set { SetTextureScale("_MainTex", value); }
         }
 
         public void SetColor(string n, Color c)
@@ -480,11 +443,6 @@ namespace UnityEngine
             return Get(n + "_Scale", Vector2.one);
         }
 
-        public bool HasProperty(string n)
-        {
-            return values.ContainsKey(n);
-        }
-
         internal override Object Clone()
         {
             Material m = (Material)base.Clone();
@@ -527,7 +485,6 @@ namespace UnityEngine
         public int height;
         public TextureWrapMode wrapMode;
         public FilterMode filterMode = FilterMode.Bilinear;
-        public int anisoLevel = 1;
     }
 
     /// <summary>
@@ -562,26 +519,6 @@ namespace UnityEngine
         public void SetPixels32(Color32[] colors)
         {
             pixels = (Color32[])colors.Clone();
-        }
-
-        public Color[] GetPixels()
-        {
-            return Array.ConvertAll(pixels, c => (Color)c);
-        }
-
-        public void SetPixels(Color[] colors)
-        {
-            pixels = Array.ConvertAll(colors, c => (Color32)c);
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-        }
-
-        public void SetPixel(int x, int y, Color c)
-        {
-            pixels[y * width + x] = c;
         }
 
         public void Apply()

@@ -56,16 +56,11 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Copies an object: a GameObject (or a component's GameObject) with its children and components,
+        /// Copies an object: a GameObject with its children and components,
         /// named "name(Clone)"; a Material, Texture2D or Mesh as a new asset.
         /// </summary>
         public static Object Instantiate(Object original)
         {
-            if (original is Component c)
-            {
-                GameObject g = (GameObject)Instantiate(c.gameObject);
-                return g.GetComponent(c.GetType());
-            }
             if (original is GameObject go)
             {
                 Dictionary<Object, Object> map = new Dictionary<Object, Object>();
@@ -86,15 +81,6 @@ namespace UnityEngine
             return n;
         }
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            Object o = Instantiate(original);
-            Transform t = o is GameObject g ? g.transform : ((Component)o).transform;
-            t.position = position;
-            t.rotation = rotation;
-            return o;
-        }
-
         /// <summary>A member-wise copy; assets with arrays override it to copy them.</summary>
         internal virtual Object Clone()
         {
@@ -104,11 +90,6 @@ namespace UnityEngine
         }
 
         public static void Destroy(Object o)
-        {
-            DestroyImmediate(o);
-        }
-
-        public static void Destroy(Object o, float t)
         {
             DestroyImmediate(o);
         }
@@ -134,15 +115,6 @@ namespace UnityEngine
                 o.destroyed = true;
             }
         }
-
-        public static void DestroyImmediate(Object o, bool allowDestroyingAssets)
-        {
-            DestroyImmediate(o);
-        }
-
-        public static void DontDestroyOnLoad(Object o)
-        {
-        }
     }
 
     /// <summary>
@@ -158,10 +130,6 @@ namespace UnityEngine
         public int layer;
         public bool isStatic;
         public string tag = "Untagged";
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name)
         {
@@ -188,21 +156,6 @@ namespace UnityEngine
         public Collider collider
         {
             get { return GetComponent<Collider>(); }
-        }
-
-        public Rigidbody rigidbody
-        {
-            get { return GetComponent<Rigidbody>(); }
-        }
-
-        public Camera camera
-        {
-            get { return GetComponent<Camera>(); }
-        }
-
-        public AudioSource audio
-        {
-            get { return GetComponent<AudioSource>(); }
         }
 
         public bool activeSelf
@@ -397,35 +350,9 @@ namespace UnityEngine
             get { return gameObject.collider; }
         }
 
-        public Rigidbody rigidbody
-        {
-            get { return gameObject.rigidbody; }
-        }
-
-        public Camera camera
-        {
-            get { return gameObject.camera; }
-        }
-
-        public AudioSource audio
-        {
-            get { return gameObject.audio; }
-        }
-
-        public string tag
-        {
-            get { return gameObject.tag; }
-            set { gameObject.tag = value; }
-        }
-
         public T GetComponent<T>() where T : Component
         {
             return gameObject.GetComponent<T>();
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return gameObject.GetComponent(type);
         }
 
         public T GetComponentInChildren<T>() where T : Component
@@ -436,16 +363,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() where T : Component
         {
             return gameObject.GetComponentsInChildren<T>();
-        }
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component
-        {
-            return gameObject.GetComponentsInChildren<T>(includeInactive);
-        }
-
-        public T[] GetComponents<T>() where T : Component
-        {
-            return gameObject.GetComponents<T>();
         }
 
         /// <summary>Called when the component is added to its object.</summary>
@@ -483,10 +400,5 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool started;
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
-        }
     }
 }

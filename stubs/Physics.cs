@@ -6,12 +6,6 @@ namespace UnityEngine
         public Vector3 origin;
         Vector3 dir;
 
-        public Ray(Vector3 origin, Vector3 direction)
-        {
-            this.origin = origin;
-            dir = direction.normalized;
-        }
-
         public Vector3 direction
         {
             get { return dir; }
@@ -29,12 +23,6 @@ namespace UnityEngine
         public Vector3 point;
         public Vector3 normal;
         public float distance;
-        public Collider collider;
-
-        public Transform transform
-        {
-            get { return collider != null ? collider.transform : null; }
-        }
     }
 
     /// <summary>
@@ -43,8 +31,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
-
         public virtual bool Raycast(Ray ray, out RaycastHit hit, float distance)
         {
             hit = new RaycastHit();
@@ -59,8 +45,6 @@ namespace UnityEngine
     {
         public Mesh sharedMesh;
         public bool convex;
-        public bool smoothSphereCollisions;
-
         internal override void Attached()
         {
             MeshFilter mf = GetComponent<MeshFilter>();
@@ -108,7 +92,6 @@ namespace UnityEngine
                 hit.point = ray.GetPoint(d);
                 hit.normal = Vector3.Dot(n, ray.direction) > 0f ? -n : n;
                 hit.distance = d;
-                hit.collider = this;
                 found = true;
             }
             return found;
@@ -125,15 +108,11 @@ namespace UnityEngine
     {
         public float spring;
         public float damper;
-        public float targetPosition;
     }
 
     public class WheelCollider : Collider
     {
-        public float radius = 0.5f;
-        public float suspensionDistance = 0.3f;
         public JointSpring suspensionSpring;
-        public float mass = 1f;
     }
 
     public enum RigidbodyInterpolation
@@ -151,21 +130,6 @@ namespace UnityEngine
         FreezeAll = 126
     }
 
-    public enum CollisionDetectionMode
-    {
-        Discrete,
-        Continuous,
-        ContinuousDynamic
-    }
-
-    public enum ForceMode
-    {
-        Force,
-        Acceleration = 5,
-        Impulse = 1,
-        VelocityChange = 2
-    }
-
     /// <summary>
     /// A body that keeps what is set on it; in each fixed step, unless kinematic, it moves by its velocity and turns by its angular velocity.
     /// </summary>
@@ -181,7 +145,6 @@ namespace UnityEngine
         public bool useConeFriction;
         public Vector3 centerOfMass;
         public RigidbodyInterpolation interpolation;
-        public CollisionDetectionMode collisionDetectionMode;
         public RigidbodyConstraints constraints;
 
         /// <summary>A body made kinematic stops: its velocities become zero.</summary>
@@ -197,12 +160,6 @@ namespace UnityEngine
                     angularVelocity = Vector3.zero;
                 }
             }
-        }
-
-        public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
-        {
-            float dt = Time.fixedDeltaTime;
-            velocity += mode == ForceMode.Force ? f * dt / mass : mode == ForceMode.Acceleration ? f * dt : mode == ForceMode.Impulse ? f / mass : f;
         }
 
         internal void Step(float dt)
@@ -225,8 +182,6 @@ namespace UnityEngine
     {
         public Vector3 point;
         public Vector3 normal;
-        public Collider thisCollider;
-        public Collider otherCollider;
     }
 
     /// <summary>
@@ -236,16 +191,5 @@ namespace UnityEngine
     {
         public Vector3 relativeVelocity;
         public ContactPoint[] contacts = new ContactPoint[0];
-        public Collider collider;
-
-        public GameObject gameObject
-        {
-            get { return collider != null ? collider.gameObject : null; }
-        }
-
-        public Transform transform
-        {
-            get { return collider != null ? collider.transform : null; }
-        }
     }
 }

@@ -1,5 +1,4 @@
 // Stand-in for the UnityEngine engine API: Transform, the scene graph's position, rotation and scale.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -13,7 +12,7 @@ namespace UnityEngine
     /// <summary>
     /// Position, rotation and scale of an object, local to its parent; world values follow the parent chain.
     /// </summary>
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentTransform;
         internal List<Transform> children = new List<Transform>();
@@ -43,11 +42,6 @@ namespace UnityEngine
                 Vector3 ps = value != null ? value.lossyScale : Vector3.one;
                 lScale = new Vector3(s.x / ps.x, s.y / ps.y, s.z / ps.z);
             }
-        }
-
-        public void SetParent(Transform p)
-        {
-            parent = p;
         }
 
         public Transform root
@@ -108,16 +102,6 @@ namespace UnityEngine
             set { rotation = Quaternion.LookRotation(value); }
         }
 
-        public Vector3 up
-        {
-            get { return rotation * Vector3.up; }
-        }
-
-        public Vector3 right
-        {
-            get { return rotation * Vector3.right; }
-        }
-
         public Matrix4x4 localToWorldMatrix
         {
             get
@@ -137,19 +121,9 @@ namespace UnityEngine
             return localToWorldMatrix.MultiplyPoint3x4(p);
         }
 
-        public Vector3 TransformPoint(float x, float y, float z)
-        {
-            return TransformPoint(new Vector3(x, y, z));
-        }
-
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             return worldToLocalMatrix.MultiplyPoint3x4(p);
-        }
-
-        public Vector3 InverseTransformPoint(float x, float y, float z)
-        {
-            return InverseTransformPoint(new Vector3(x, y, z));
         }
 
         public Vector3 TransformDirection(Vector3 d)
@@ -157,34 +131,9 @@ namespace UnityEngine
             return rotation * d;
         }
 
-        public Vector3 TransformDirection(float x, float y, float z)
-        {
-            return TransformDirection(new Vector3(x, y, z));
-        }
-
         public Vector3 InverseTransformDirection(Vector3 d)
         {
             return Quaternion.Inverse(rotation) * d;
-        }
-
-        public Vector3 InverseTransformDirection(float x, float y, float z)
-        {
-            return InverseTransformDirection(new Vector3(x, y, z));
-        }
-
-        public void Translate(Vector3 d)
-        {
-            Translate(d, Space.Self);
-        }
-
-        public void Translate(Vector3 d, Space relativeTo)
-        {
-            position += relativeTo == Space.Self ? TransformDirection(d) : d;
-        }
-
-        public void Rotate(Vector3 axis, float angle)
-        {
-            Rotate(axis, angle, Space.Self);
         }
 
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
@@ -200,34 +149,6 @@ namespace UnityEngine
             }
         }
 
-        public void Rotate(Vector3 eulers)
-        {
-            Rotate(eulers, Space.Self);
-        }
-
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self)
-            {
-                lRotation = lRotation * q;
-            }
-            else
-            {
-                rotation = q * rotation;
-            }
-        }
-
-        public void Rotate(float x, float y, float z)
-        {
-            Rotate(new Vector3(x, y, z), Space.Self);
-        }
-
-        public void Rotate(float x, float y, float z, Space relativeTo)
-        {
-            Rotate(new Vector3(x, y, z), relativeTo);
-        }
-
         public void LookAt(Vector3 target)
         {
             LookAt(target, Vector3.up);
@@ -240,16 +161,6 @@ namespace UnityEngine
             {
                 rotation = Quaternion.LookRotation(d, worldUp);
             }
-        }
-
-        public void LookAt(Transform target)
-        {
-            LookAt(target.position, Vector3.up);
-        }
-
-        public void LookAt(Transform target, Vector3 worldUp)
-        {
-            LookAt(target.position, worldUp);
         }
 
         public int childCount
@@ -289,24 +200,6 @@ namespace UnityEngine
                 t = found;
             }
             return t;
-        }
-
-        public bool IsChildOf(Transform p)
-        {
-            return this == p || (parentTransform != null && parentTransform.IsChildOf(p));
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform ch in children.ToArray())
-            {
-                ch.parent = null;
-            }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return children.ToArray().GetEnumerator();
         }
     }
 }
