@@ -146,22 +146,32 @@ public class Session
         }
     }
 
-    /// <summary>A touch at viewport point p: it begins, stays for the given frames, and ends.</summary>
-    void Touch(Vector2 p, int stillFrames)
+    /// <summary>Touches at the viewport points p, one finger each in order: they begin together, stay for the given frames, and end together.</summary>
+    void Touch(int stillFrames, params Vector2[] p)
     {
-        Touch t = new Touch { position = new Vector2(p.x * Screen.width, p.y * Screen.height), phase = TouchPhase.Began };
-        Input.Touches.Add(t);
+        foreach (Vector2 v in p)
+        {
+            Input.Touches.Add(new Touch { position = new Vector2(v.x * Screen.width, v.y * Screen.height), phase = TouchPhase.Began });
+        }
         Frame();
         for (int i = 0; i < stillFrames && !Quit; i++)
         {
-            t.phase = TouchPhase.Stationary;
-            Input.Touches[0] = t;
+            SetTouchPhase(TouchPhase.Stationary);
             Frame();
         }
-        t.phase = TouchPhase.Ended;
-        Input.Touches[0] = t;
+        SetTouchPhase(TouchPhase.Ended);
         Frame();
         Input.Touches.Clear();
+    }
+
+    static void SetTouchPhase(TouchPhase phase)
+    {
+        for (int i = 0; i < Input.Touches.Count; i++)
+        {
+            Touch t = Input.Touches[i];
+            t.phase = phase;
+            Input.Touches[i] = t;
+        }
     }
 
     static float F(string s)
@@ -180,10 +190,18 @@ public class Session
         switch (a[0])
         {
             case "tap":
-                Touch(new Vector2(F(a[1]), F(a[2])), 0);
+                Touch(0, new Vector2(F(a[1]), F(a[2])));
                 break;
             case "hold":
-                Touch(new Vector2(F(a[1]), F(a[2])), Mathf.CeilToInt(F(a[3]) / FrameTime - 0.001f));
+                int still = Mathf.CeilToInt(F(a[3]) / FrameTime - 0.001f);
+                if (a.Length > 5)
+                {
+                    Touch(still, new Vector2(F(a[1]), F(a[2])), new Vector2(F(a[4]), F(a[5])));
+                }
+                else
+                {
+                    Touch(still, new Vector2(F(a[1]), F(a[2])));
+                }
                 break;
             case "axis":
                 Input.Axes[a[1]] = F(a[2]);

@@ -63,10 +63,17 @@ public class RaceTests
         return done();
     }
 
-    static string Hold(TouchControl.Part p, float s)
+    /// <summary>The example's hold of the arrow p, with the arrow second held as the second touch.</summary>
+    static string Hold(TouchControl.Part p, float s, TouchControl.Part? second = null)
     {
         Vector2 b = TouchControl.TouchButton[(int)p].bPosition;
-        return string.Format(CultureInfo.InvariantCulture, "hold {0} {1} {2}", b.x, b.y, s);
+        string h = string.Format(CultureInfo.InvariantCulture, "hold {0} {1} {2}", b.x, b.y, s);
+        if (second != null)
+        {
+            Vector2 c = TouchControl.TouchButton[(int)second].bPosition;
+            h += string.Format(CultureInfo.InvariantCulture, " {0} {1}", c.x, c.y);
+        }
+        return h;
     }
 
     /// <summary>The ribbon's quads are shown within 32 vertices of the next checkpoint and hidden (alpha 0) beyond.</summary>
@@ -171,8 +178,16 @@ public class RaceTests
         Assert.True(Speed(r) > 15f);
         Assert.True(Vector3.Dot(Car.cTransform.position - p0, f0) > 15f);
 
+        // Up with Right as the second finger speeds up while it turns right.
+        float v = Speed(r);
+        Vector3 f1 = Car.cTransform.forward;
+        r.Do(Hold(TouchControl.Part.ArrowUp, 1, TouchControl.Part.ArrowRight));
+        Assert.True(Speed(r) > v + 2f);
+        Assert.True(Turn(f1, Car.cTransform.forward) > 5f);
+
+        Vector3 f2 = Car.cTransform.forward;
         r.Do(Hold(TouchControl.Part.ArrowRight, 0.5f));
-        Assert.True(Turn(f0, Car.cTransform.forward) > 10f);
+        Assert.True(Turn(f2, Car.cTransform.forward) > 10f);
 
         r.Do(Hold(TouchControl.Part.ArrowDown, 2));
         Assert.True(Vector3.Dot(Car.cRigidbody.velocity, Car.cTransform.forward) < -3f);
