@@ -79,21 +79,30 @@ public class Session
         if (initial == null)
         {
             initial = new Dictionary<FieldInfo, object>();
-            foreach (Type t in typeof(Main).Assembly.GetTypes())
+            foreach (FieldInfo f in GameStatics())
             {
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                {
-                    if (!f.IsLiteral && !t.IsGenericTypeDefinition)
-                    {
-                        initial[f] = Copy(f.GetValue(null));
-                    }
-                }
+                initial[f] = Copy(f.GetValue(null));
             }
             return;
         }
         foreach (KeyValuePair<FieldInfo, object> kv in initial)
         {
             kv.Key.SetValue(null, Copy(kv.Value));
+        }
+    }
+
+    /// <summary>The game's static fields that hold state (constants left out).</summary>
+    static IEnumerable<FieldInfo> GameStatics()
+    {
+        foreach (Type t in typeof(Main).Assembly.GetTypes())
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (!f.IsLiteral && !t.IsGenericTypeDefinition)
+                {
+                    yield return f;
+                }
+            }
         }
     }
 
@@ -138,9 +147,15 @@ public class Session
         Input.KeysDown.Clear();
     }
 
+    /// <summary>The frames that S seconds of game time take.</summary>
+    static int Frames(float seconds)
+    {
+        return Mathf.CeilToInt(seconds / FrameTime - 0.001f);
+    }
+
     void Wait(float seconds)
     {
-        for (int i = 0; i < Mathf.CeilToInt(seconds / FrameTime - 0.001f) && !Quit; i++)
+        for (int i = 0; i < Frames(seconds) && !Quit; i++)
         {
             Frame();
         }
@@ -193,15 +208,8 @@ public class Session
                 Touch(0, new Vector2(F(a[1]), F(a[2])));
                 break;
             case "hold":
-                int still = Mathf.CeilToInt(F(a[3]) / FrameTime - 0.001f);
-                if (a.Length > 5)
-                {
-                    Touch(still, new Vector2(F(a[1]), F(a[2])), new Vector2(F(a[4]), F(a[5])));
-                }
-                else
-                {
-                    Touch(still, new Vector2(F(a[1]), F(a[2])));
-                }
+                Vector2 first = new Vector2(F(a[1]), F(a[2]));
+                Touch(Frames(F(a[3])), a.Length > 5 ? new[] { first, new Vector2(F(a[4]), F(a[5])) } : new[] { first });
                 break;
             case "axis":
                 Input.Axes[a[1]] = F(a[2]);
@@ -246,14 +254,7 @@ public class Session
     {
         int layer = LayerMask.NameToLayer("Interface");
         List<string> names = new List<string>();
-        List<object> found = new List<object>();
-        foreach (Type t in typeof(Main).Assembly.GetTypes())
-        {
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                found.Add(f.GetValue(null));
-            }
-        }
+        List<object> found = GameStatics().Select(f => f.GetValue(null)).ToList();
         for (int i = 0; i < found.Count; i++)
         {
             object o = found[i];

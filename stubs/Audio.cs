@@ -80,7 +80,7 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Player preferences kept in a plain file ("key", type letter, value a line), whose path the host sets.
+    /// Player preferences kept in a plain file (key, a tab and the value a line), whose path the host sets.
     /// </summary>
     public static class PlayerPrefs
     {

@@ -231,13 +231,7 @@ namespace UnityEngine
             {
                 return;
             }
-            foreach (Component c in components)
-            {
-                if (c is T t)
-                {
-                    list.Add(t);
-                }
-            }
+            list.AddRange(GetComponents<T>());
             foreach (Transform ch in transform.children)
             {
                 ch.gameObject.CollectComponents(list, includeInactive);

@@ -207,7 +207,6 @@ namespace UnityEngine
                 m.uv = uv.ToArray();
                 m.triangles = tr.ToArray();
                 m.RecalculateNormals();
-                m.RecalculateBounds();
                 meshes[path] = m;
             }
             return m;
