@@ -1,19 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using StbImageSharp;
 using UnityEngine;
 using Xunit;
+using static Run;
 
 public class ExportTests
 {
-    static float F(string s)
-    {
-        return float.Parse(s, CultureInfo.InvariantCulture);
-    }
-
     [Fact]
     public void StartWithGrassBatchGenerationWritesTheCombinedBatchAsObj()
     {

@@ -3,15 +3,13 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Run;
 
 /// <summary>
 /// The start, the menus, pause and quit, as the example runs them.
 /// </summary>
 public class GameFlowTests
 {
-    const string Play = "tap 0.664 0.443", Info = "tap 0.737 0.191", InfoBack = "tap 0.796 0.833", Rate = "tap 0.543 0.191";
-    const string Next = "tap 0.93 0.876", Home = "tap 0.81 0.876", Repeat = "tap 0.07 0.876", Left = "tap 0.07 0.5", Right = "tap 0.93 0.5", Go = "tap 0.5 0.5";
-
     [Fact]
     public void StartBuildsTheWorldAndShowsTheTitle()
     {
@@ -135,7 +133,7 @@ public class GameFlowTests
     /// <summary>Wins the race at once (the player leads at the start) by shortening the time to stay first.</summary>
     static Run WinRace(string prefs, float seconds)
     {
-        Run r = new Run(prefs).Do(Play, Next, Next, Next, Go, "wait 4");
+        Run r = new Run(prefs).ToRace();
         r.Do("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
         Main.CarTimerForBeingFirstTime = 0.5f;
         r.Do("wait 1");

@@ -181,8 +181,7 @@ public class InterfaceTests
     {
         Run r = new Run();
         Placed(new Vector2(0.5f, 0.5f), Vector2.one, Measured(Main.TitleScreenTransform));
-        r.Do("tap 0.664 0.443", "tap 0.93 0.876", "tap 0.93 0.876", "tap 0.93 0.876", "tap 0.5 0.5", "wait 4");
-        Assert.Equal("Race", r.Show("screen"));
+        r.ToRace();
 
         TouchControl.TouchButtonClass[] b = TouchControl.TouchButton;
         Vector2 size = new Vector2(TouchControl.bSize, TouchControl.bSize * 1280f / 720f);

@@ -3,23 +3,15 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Run;
 
 public class MainRulesTests
 {
-    const string Play = "tap 0.664 0.443", Next = "tap 0.93 0.876", Right = "tap 0.93 0.5", Go = "tap 0.5 0.5";
-
     static Run WithPrefs(params string[] lines)
     {
-        string p = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N") + ".txt");
+        string p = NewPrefs();
         File.WriteAllLines(p, lines);
         return new Run(p);
-    }
-
-    static Run Racing(Run r)
-    {
-        r.Do(Play, Next, Next, Next, Go, "wait 4");
-        Assert.Equal("Race", r.Show("screen"));
-        return r;
     }
 
     [Fact]
@@ -60,7 +52,7 @@ public class MainRulesTests
     [Fact]
     public void PlaceCountsPassedCheckpointsAndTiesKeepThePlayerAhead()
     {
-        Run r = Racing(new Run());
+        Run r = new Run().ToRace();
         // All have passed the start's checkpoint: a tie, and the player is first.
         Assert.True(Main.Car.All(c => c.CarPassedCheckPointsCount == 0));
         Assert.Equal("1", r.Show("place"));
@@ -76,7 +68,7 @@ public class MainRulesTests
     [Fact]
     public void CarSquareIsFoundOnTheSixteenBySixteenSectorsWithItsNeighbours()
     {
-        Racing(new Run());
+        new Run().ToRace();
         // 768 / 16 = 48 units a square, counted from the terrain's corner at -384.
         Vector3 p = Main.Car[0].cTransform.position;
         int x = (int)((p.x + 384) / 48), z = (int)((p.z + 384) / 48);
@@ -112,7 +104,7 @@ public class MainRulesTests
     {
         Color plain = new Color(1f, 1f, 1f, 0.5f), boosted = new Color(0.5f, 0.75f, 1f, 0.5f);
         // Level 74 of 0..149: checkpoints from CheckPointsCount * 74/149 on are boosted.
-        Run r = Racing(WithPrefs("Level\t74"));
+        Run r = WithPrefs("Level\t74").ToRace();
         Assert.Equal(74 / 149f, Main.TurboBoostCountFactor);
         int first = (int)Math.Ceiling(Main.CheckPointsCount * Main.TurboBoostCountFactor);
         Main.Car[0].CarPassedCheckPointsCount = first - 1;

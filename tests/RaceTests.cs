@@ -4,14 +4,13 @@ using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Run;
 
 /// <summary>
 /// The race: the track (issue 4), the player's car (issue 5), driving, checkpoints, places and the finish (issue 7).
 /// </summary>
 public class RaceTests
 {
-    const string Play = "tap 0.664 0.443", Race = "tap 0.93 0.876", Go = "tap 0.5 0.5", Home = "tap 0.81 0.876";
-
     static Main.CarClass Car
     {
         get { return Main.Car[0]; }
@@ -20,14 +19,7 @@ public class RaceTests
     /// <summary>A new game from the title screen to the first frames of the race on track 1.</summary>
     static Run StartRace()
     {
-        Run r = new Run().Do(Play, Race, Race, Race, Go, "wait 3.1");
-        Assert.Equal("Race", r.Show("screen"));
-        return r;
-    }
-
-    static float F(string s)
-    {
-        return float.Parse(s, CultureInfo.InvariantCulture);
+        return new Run().ToRace(3.1f);
     }
 
     /// <summary>Speed from show's car line.</summary>
@@ -90,7 +82,7 @@ public class RaceTests
     [Fact]
     public void RaceBuildsClosedTrackForSeedWithCarsAtItsStart()
     {
-        Run r = new Run().Do(Play, Race, Race);
+        Run r = new Run().Do(Play, Next, Next);
         Assert.Equal("RaceStart", r.Show("screen"));
         List<Vector3> m = new List<Vector3>(Main.RaceSplineMiddlePoints);
         Assert.True(m.Count > 30);
@@ -113,10 +105,10 @@ public class RaceTests
             Assert.InRange(Turn(along, c.cTransform.forward), -10f, 10f);
         }
 
-        r.Do(Home, Play, Race, "tap 0.93 0.5", Race);
+        r.Do(Home, Play, Next, Right, Next);
         Assert.Equal("2", r.Show("track"));
         Assert.NotEqual(m[0], Main.RaceSplineMiddlePoints[0]);
-        r.Do(Home, Play, Race, "tap 0.07 0.5", Race);
+        r.Do(Home, Play, Next, Left, Next);
         Assert.Equal("1", r.Show("track"));
         Assert.Equal(m, Main.RaceSplineMiddlePoints);
     }
@@ -124,7 +116,7 @@ public class RaceTests
     [Fact]
     public void MiddlePointsNextPointWrappingAndNearestPointSorting()
     {
-        new Run().Do(Play, Race, Race);
+        new Run().Do(Play, Next, Next);
         List<Vector3> v = Main.RaceSplineVertices;
         List<Vector3> m = Main.GetRaceSplineMiddlePointsList();
         Assert.Equal(v.Count / 4 + 1, m.Count);
@@ -199,7 +191,7 @@ public class RaceTests
         Run r = StartRace();
         r.Do("axis Vertical 1", "wait 2");
         float v = Speed(r);
-        r.Do(Race, "wait 0.1");
+        r.Do(Next, "wait 0.1");
         Assert.Equal("Pause", r.Show("screen"));
         Assert.True(Car.cRigidbody.isKinematic);
         Assert.False(Car.cSound.EngineAudio.isPlaying);
@@ -207,7 +199,7 @@ public class RaceTests
         r.Do("wait 1");
         Assert.Equal(at, r.Show("car"));
 
-        r.Do(Race, "wait 0.1");
+        r.Do(Next, "wait 0.1");
         Assert.Equal("Race", r.Show("screen"));
         Assert.False(Car.cRigidbody.isKinematic);
         Assert.InRange(Speed(r), v, v + 3f);
