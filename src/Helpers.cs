@@ -119,8 +119,9 @@ public class Helpers : MonoBehaviour
 	#region Utils
 	public static string MeshToString(MeshFilter mf, string meshName)
 	{ 
-        // Writes Wavefront OBJ text with x negated on positions. Each submesh indexes mats, so the
-        // renderer needs at least as many shared materials as the mesh has submeshes.
+        // Writes Wavefront OBJ text with x negated on positions and normals and each triangle's
+        // winding reversed to match the mirror. Each submesh indexes mats, so the renderer needs
+        // at least as many shared materials as the mesh has submeshes.
         Mesh m = mf.mesh;
         Material[] mats = mf.renderer.sharedMaterials;
  
@@ -133,7 +134,7 @@ public class Helpers : MonoBehaviour
         r.Append("\n");
         foreach(Vector3 v in m.normals)
         {
-            r.Append(string.Format("vn {0} {1} {2}\n",v.x,v.y,v.z));
+            r.Append(string.Format("vn {0} {1} {2}\n",-v.x,v.y,v.z));
         }
         r.Append("\n");
         foreach(Vector3 v in m.uv)
@@ -152,7 +153,7 @@ public class Helpers : MonoBehaviour
             for(int i=0;i<(int)triangles.Length;i+=3)
             {
                 r.Append(string.Format("f {0}/{0}/{0} {1}/{1}/{1} {2}/{2}/{2}\n", 
-                triangles[i]+1, triangles[i+1]+1, triangles[i+2]+1));
+                triangles[i]+1, triangles[i+2]+1, triangles[i+1]+1));
             }
 		}
         return r.ToString();
@@ -311,6 +312,7 @@ Profiler.EndSample ();
 		
 		foreach (Renderer gRenderer in gRenderers)
 		{ 
+			if (OnlyEnabledRenderers && !gRenderer.enabled) { continue; }
 			Bounds gRendererBounds = gRenderer.bounds;
 			if (IsFirst)
 			{
@@ -473,12 +475,13 @@ public static void RotateMesh(Mesh m, Quaternion r)
 	#region FIND
     public static List<int> FindAllIndex<T>(List<T> container, Predicate<T> match)
     {
-        // Matches are found first, then each one is looked up with IndexOf in the full list.
+        // Matches are found first, then each one is looked up with IndexOf in the full list,
+        // from just after the index found before it, so equal matches give their own indexes.
         var res = container.FindAll(match);
         List<int> IndexList = new List<int>();
         foreach (T value in res)
         {
-            IndexList.Add(container.IndexOf(value));
+            IndexList.Add(container.IndexOf(value, IndexList.Count > 0 ? IndexList[IndexList.Count - 1] + 1 : 0));
         }
         return IndexList;
     }	

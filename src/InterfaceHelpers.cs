@@ -103,6 +103,7 @@ public class InterfaceHelpers : MonoBehaviour {
         // the shadow apart.
         mat.SetTexture("_ShadowTex", text_tex);
 
+        Destroy(gp.renderer.sharedMaterial);
         gp.renderer.material = mat;
 
         if (pName != string.Empty) {
@@ -119,6 +120,7 @@ public class InterfaceHelpers : MonoBehaviour {
     public static void UpdateInterfaceTextTexture(Main.TextPlane t, string text, Color c, Texture2D TextTexture = null) {
         if (t.tPlane != null) {
             Material mat = t.tPlane.renderer.sharedMaterial;
+            Destroy(mat.mainTexture);
             mat.mainTexture = null;
             mat.SetTexture("_ShadowTex", null);
 

@@ -576,11 +576,11 @@ public partial class Main: MonoBehaviour {
 						CheckPointMaterial.color = new Color(1.0f,1.0f,1.0f,0.5f);
 					}
 					Car[CarNumber].CarPassedCheckPointsCount++;
-					Car[CarNumber].CarNextCheckPoint = NextCheckPoint;
 					// length sum
-					if (Car[CarNumber].CarPassedCheckPointsCount != -1) {
+					if (Car[CarNumber].CarNextCheckPoint != -1) {
 						Car[CarNumber].CarPassedCheckPointsLength += Vector3.Distance(RaceSplineMiddlePoints[Car[CarNumber].CarNextCheckPoint],RaceSplineMiddlePoints[NextCheckPoint]);
 					}
+					Car[CarNumber].CarNextCheckPoint = NextCheckPoint;
 					// sound
 					if (Car[CarNumber].CarPassedCheckPointsCount > 0 ) {
 						CheckPointSoundSource.clip = CheckPointSound;

@@ -194,8 +194,16 @@ public partial class Main : MonoBehaviour
             else
             if (bPressing && Helpers.TimerUpdated(ref LeftButtonTime, 0.2f))
             {
-                int sn = Seed - 1;
-                UpdateRaceChoosingSeedNumber(sn);
+                if (CurrentScreen == MenuScreens.CarChoosing)
+                {
+                    int cmn = Car0MaterialNumber - 1;
+                    UpdateCarChoosingCarMaterialNumber(cmn);
+                }
+                else
+                {
+                    int sn = Seed - 1;
+                    UpdateRaceChoosingSeedNumber(sn);
+                }
             }
 
             // Update interface
@@ -233,8 +241,16 @@ public partial class Main : MonoBehaviour
             else
             if (bPressing && Helpers.TimerUpdated(ref RightButtonTime, 0.2f))
             {
-                int sn = Seed + 1;
-                UpdateRaceChoosingSeedNumber(sn);
+                if (CurrentScreen == MenuScreens.CarChoosing)
+                {
+                    int cmn = Car0MaterialNumber + 1;
+                    UpdateCarChoosingCarMaterialNumber(cmn);
+                }
+                else
+                {
+                    int sn = Seed + 1;
+                    UpdateRaceChoosingSeedNumber(sn);
+                }
             }
 
             // Update interface

@@ -259,7 +259,7 @@ public partial class Main : MonoBehaviour
         else
         {
             string BaseName = NewCar.cTransform.name;
-            Destroy(NewCar.cTransform.gameObject);
+            DestroyImmediate(NewCar.cTransform.gameObject);
 
             NewCar.cTransform = (Object.Instantiate(CarImposter) as GameObject).transform;
             //Rename corrupted by clone name

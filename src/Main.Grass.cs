@@ -44,6 +44,7 @@ public partial class Main : MonoBehaviour
                 Vector3 GrassPos2 = GrassPos - HalfFieldSize;
 
                 Transform t = (Object.Instantiate(BaseGrass) as GameObject).transform;
+                t.parent = GrassTransform;
                 t.transform.position = GrassPos2;
                 float ry = Rand * 360;
                 t.eulerAngles = new Vector3(0, ry, 0);
@@ -54,7 +55,7 @@ public partial class Main : MonoBehaviour
 
         Helpers.CombineChildren(GrassTransforms, GrassMaterial);
 
-        return GrassTransforms[0].gameObject;
+        return GrassTransform.gameObject;
     }
 
     /// <summary>
@@ -104,11 +105,11 @@ public partial class Main : MonoBehaviour
                                                     BaseGrassWidth,
                                                     BaseGrassBatchOffsetMultiplier);
             //Save this batch mesh to file
-            Helpers.MeshToFile(OneGrass.GetComponent<MeshFilter>(), 
+            Helpers.MeshToFile(OneGrass.GetComponentInChildren<MeshFilter>(), 
                 "Assets/Resources/Meshes/GrassBatch.obj", 
                 "GrassBatch");
             //Destroy this batch
-            Object.Destroy(OneGrass);
+            Object.DestroyImmediate(OneGrass);
         }
 
         //---------------------------------------------------------------------------------------------------

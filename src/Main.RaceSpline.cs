@@ -37,7 +37,7 @@ public partial class Main : MonoBehaviour
                 Vector3 PrevPointToNewPoint = NewPoint - vs[vs.Count - PointTestOffset];
                 Quaternion rot = Quaternion.FromToRotation(PrevDirN, PrevPointToNewPoint.normalized);
 
-                if (rot.eulerAngles.y <= RaceSplineMaxAngle)
+                if (Mathf.Abs(Mathf.DeltaAngle(0f, rot.eulerAngles.y)) <= RaceSplineMaxAngle)
                 {
                     vs.Add(NewPoint);
                 }

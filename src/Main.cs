@@ -52,12 +52,12 @@ public partial class Main : MonoBehaviour {
     public static int BushesRowCount = (int)(16f * TerrainSizeK);
     public static int AnimalsRowCount = (int)(8f * TerrainSizeK);
     //Terrain variables
+    public static float TerrainMaxHeight = 6.25f;
     public static float TerrainRaycastHeightAdditional = 10f;
     public static float TerrainRaycastHeight = TerrainMaxHeight + TerrainRaycastHeightAdditional;
     public static float TerrainRaycastDistance = TerrainMaxHeight + (TerrainRaycastHeightAdditional * 2f);
     public static float TerrainSizeHalf = TerrainSize * 0.5f;
     public static float TerrainOffset = 50f;
-    public static float TerrainMaxHeight = 6.25f;
     public static float TerrainMaxHeightHalf = TerrainMaxHeight * 0.5f;
 
     //Turbo boost variables
@@ -372,6 +372,10 @@ public partial class Main : MonoBehaviour {
                     tempMesh.vertices = Car[CarNumber].DeformColliders[i].sharedMesh.vertices;
                     tempMesh.triangles = Car[CarNumber].DeformColliders[i].sharedMesh.triangles;
                     DeformMesh(CarNumber, tempMesh, Car[CarNumber].m_colliderData[i], Car[CarNumber].DeformColliders[i].transform, hitPoint, forceSum);
+                    // The previous dented copy goes; the shared base collider mesh stays.
+                    if (Car[CarNumber].DeformColliders[i].sharedMesh != BaseCarBodyColliderMesh) {
+                        Destroy(Car[CarNumber].DeformColliders[i].sharedMesh);
+                    }
                     Car[CarNumber].DeformColliders[i].sharedMesh = tempMesh;
                 }
                 Car[CarNumber].cRigidbody.centerOfMass = oldCOM;

@@ -24,12 +24,12 @@ public class TextToTexture : MonoBehaviour
 	public static int fontSideCount = 10;
 	
 	/// <summary>
-	/// Linear search over one-character strings; returns -1 when s is empty, longer than one
-	/// character or absent from fontSymbols.
+	/// Linear search over one-character strings; returns the space's number when s is empty, longer
+	/// than one character or absent from fontSymbols, so such a character is drawn as a space.
 	/// </summary>
 	public static int GetSymbolNumber(string s)
 	{
-		int s_number = -1;
+		int s_number = fontSymbols.IndexOf(' ');
 		for(int i=0; i<fontSymbols.Length; i++)
 		{
 			if(fontSymbols[i].ToString() == s)
@@ -80,10 +80,10 @@ public class TextToTexture : MonoBehaviour
 					}
 				}
 			}
-			// Pads by 2 pixels: ink in columns 10..40 gives width 40+4 = 44 and x shifted by 10-2
-			// = 8.
+			// Pads by 2 pixels: ink in columns 10..40 gives width 40-10+4 = 34 and x shifted by
+			// 10-2 = 8; a cell with no ink gets the padding alone.
 			int ShrinkAmountPixels = 2;
-			sr.width = MaxX + ShrinkAmountPixels*2;
+			sr.width = Mathf.Max(MaxX - MinX, 0) + ShrinkAmountPixels*2;
 			sr.x += MinX - ShrinkAmountPixels;
 			if(sr.x < 0){sr.x = 0;}
 			sr.height = MaxY + ShrinkAmountPixels*2; 
@@ -194,8 +194,8 @@ public class TextToTexture : MonoBehaviour
 		Texture2D Texture = null; 
 		
 		// The listed sizes start from a prepared base texture, and any other size gets a new fully
-		// transparent Alpha8 square. AddPixelsToTexture always returns a new texture, so the
-		// shared base is never written.
+		// transparent Alpha8 square. AddPixelsToTexture always returns a new texture, and an empty
+		// text gets a copy, so the shared base is never written.
 		if(TextureSideSize == 64)        { Texture = Main.TextureAlpha8Base_64;   }
 		else if(TextureSideSize == 128)  { Texture = Main.TextureAlpha8Base_128;  }
 		else if(TextureSideSize == 256)  { Texture = Main.TextureAlpha8Base_256;  }
@@ -264,6 +264,7 @@ public class TextToTexture : MonoBehaviour
 			// Each paste returns a new texture that replaces the previous one.
 			Texture = TextureHelpers.AddPixelsToTexture(Texture, sc, sr, TextureFormat.Alpha8);
 		}
+		if(Text.Length == 0) { Texture = Object.Instantiate(Texture) as Texture2D; }
 		
 		Texture.wrapMode = TextureWrapMode.Clamp;
 		Texture.filterMode = FilterMode.Trilinear;

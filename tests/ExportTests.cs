@@ -32,7 +32,8 @@ public class ExportTests
         Assert.Equal("g GrassBatch", obj[0]);
         List<Vector3> v = obj.Where(l => l.StartsWith("v ")).Select(l => l.Split(' ')).Select(w => new Vector3(F(w[1]), F(w[2]), F(w[3]))).ToList();
         Assert.Equal(256, v.Count);
-        Assert.Equal(256, obj.Count(l => l.StartsWith("vn ")));
+        List<Vector3> n = obj.Where(l => l.StartsWith("vn ")).Select(l => l.Split(' ')).Select(w => new Vector3(F(w[1]), F(w[2]), F(w[3]))).ToList();
+        Assert.Equal(256, n.Count);
         Assert.Equal(256, obj.Count(l => l.StartsWith("vt ")));
         for (int j = 0; j < 64; j++)
         {
@@ -46,9 +47,19 @@ public class ExportTests
         }
         Assert.Equal(new[] { "usemtl Grass", "usemap Grass" }, obj.Where(l => l.StartsWith("use")));
         string[] faces = obj.Where(l => l.StartsWith("f ")).ToArray();
-        string[] expected = Enumerable.Range(0, 64).SelectMany(j => new[] { new[] { 1, 4, 3 }, new[] { 1, 3, 2 } }
+        string[] expected = Enumerable.Range(0, 64).SelectMany(j => new[] { new[] { 1, 3, 4 }, new[] { 1, 2, 3 } }
             .Select(t => "f " + string.Join(" ", t.Select(i => i + j * 4 + "/" + (i + j * 4) + "/" + (i + j * 4))))).ToArray();
         Assert.Equal(expected, faces);
+        // Normals and winding are mirrored with the positions: each face's written corners turn
+        // about its written normal, as OBJ reads them.
+        foreach (int[] f in faces.Select(l => l.Split(' ').Skip(1).Select(c => int.Parse(c.Split('/')[0]) - 1).ToArray()))
+        {
+            Assert.True(Vector3.Dot(Vector3.Cross(v[f[1]] - v[f[0]], v[f[2]] - v[f[0]]), n[f[0]]) > 0);
+        }
+        // The batch is one holder over the merged copy, so destroying it leaves no copy behind.
+        GameObject batch = Main.GetBaseGrassBatch(2, 1f, 2f);
+        Assert.Equal(1, batch.transform.childCount);
+        Assert.Equal(16, batch.GetComponentInChildren<MeshFilter>().sharedMesh.vertexCount);
 
         // One usemtl a submesh, each followed by its own faces.
         GameObject g = new GameObject("two");
@@ -61,7 +72,7 @@ public class ExportTests
         g.AddComponent<MeshRenderer>().sharedMaterials = new[] { a, b };
         string file = Path.Combine(dir, "two.obj");
         Helpers.MeshToFile(g.GetComponent<MeshFilter>(), file, "Two");
-        Assert.Equal(new[] { "usemtl A", "usemap A", "f 1/1/1 3/3/3 4/4/4", "", "usemtl B", "usemap B", "f 2/2/2 1/1/1 4/4/4" },
+        Assert.Equal(new[] { "usemtl A", "usemap A", "f 1/1/1 4/4/4 3/3/3", "", "usemtl B", "usemap B", "f 2/2/2 4/4/4 1/1/1" },
             File.ReadAllLines(file).SkipWhile(l => !l.StartsWith("usemtl")));
         Directory.Delete(dir, true);
     }

@@ -59,8 +59,11 @@ public class GameFlowTests
     {
         Run r = new Run().Do(Play, Next, Left);
         Assert.Equal("150", r.Show("track"));
+        Texture shown150 = Main.SeedTextPlane.tPlane.renderer.sharedMaterial.mainTexture;
         r.Do(Right);
         Assert.Equal("1", r.Show("track"));
+        // The number's old texture is destroyed when the new one replaces it.
+        Assert.True(shown150 == null);
         r.Do("hold 0.07 0.5 1");
         Assert.Equal("146", r.Show("track"));
         Assert.Equal("Never raced", Main.FinishTextLine[3]);

@@ -70,7 +70,7 @@ public class HelpersTests
         Assert.True(Helpers.LastNotEqualCurrent(ref l, 5));
         Assert.Equal(5, l);
 
-        Assert.Equal(new[] { 1, 3 }, Helpers.FindAllIndex(new List<string> { "a", "bb", "c", "dd" }, s => s.Length == 2));
+        Assert.Equal(new[] { 1, 3 }, Helpers.FindAllIndex(new List<string> { "a", "bb", "c", "bb" }, s => s.Length == 2));
     }
 
     [Fact]
@@ -153,6 +153,7 @@ public class HelpersTests
         GameObject p = new GameObject("p");
         Quad("q1", new Vector3(10, 0, 0), p.transform);
         Quad("q2", new Vector3(12, 0, 2), p.transform);
+        Quad("off", new Vector3(30, 0, 0), p.transform).renderer.enabled = false;
         Bounds s = Helpers.GetSummaryBoundsOfAllObjectRenderers(p.transform);
         Near(new Vector3(11, 0, 1), s.center);
         Near(new Vector3(3, 0, 3), s.size);

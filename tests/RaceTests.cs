@@ -89,6 +89,16 @@ public class RaceTests
         Assert.True(Vector3.Distance(m[0], m[m.Count - 1]) < Main.RaceSplineSegmentWidth * 2f);
         float w = Main.RaceSplineSegmentWidth;
         Assert.All(m.Skip(1).Select((p, i) => FlatDistance(m[i], p)), d => Assert.InRange(d, 1f, w * 1.5f));
+        // The track bends both ways (only corners sharper than RaceSplineMaxAngle are kept out):
+        // the turns to each side add up to more than a quarter of those to the other.
+        float left = 0f, right = 0f;
+        for (int i = 2; i < m.Count; i++)
+        {
+            float t = Turn(m[i - 1] - m[i - 2], m[i] - m[i - 1]);
+            right += Mathf.Max(t, 0f);
+            left -= Mathf.Min(t, 0f);
+        }
+        Assert.True(left > right * 0.25f && right > left * 0.25f);
         List<Vector3> v = Main.RaceSplineVertices;
         Assert.Equal(0, v.Count % 4);
         for (int i = 0; i + 4 < v.Count; i += 4)
@@ -219,6 +229,13 @@ public class RaceTests
         Assert.Equal(Vector3.zero, Car.cVisuals.localImpactVelocity);
         Assert.False(Main.CarImpacted);
         Assert.NotEqual(body, r.Show("car body"));
+
+        // A second hit dents a new copy of the collider mesh and destroys the first copy, never the shared base.
+        Mesh dented = Car.DeformColliders[0].sharedMesh;
+        Assert.NotSame(Main.BaseCarBodyColliderMesh, dented);
+        r.Do("hit 0 0 -20", "wait 0.1");
+        Assert.True(dented == null);
+        Assert.True(Main.BaseCarBodyColliderMesh != null);
     }
 
     [Fact]
@@ -283,6 +300,7 @@ public class RaceTests
         Assert.Contains("sound CheckPoint1", r.Show("host"));
         Assert.EndsWith("passed 1", r.Show("checkpoint"));
         Assert.Equal(11, Car.CarNextCheckPoint);
+        Assert.Equal(Vector3.Distance(Main.RaceSplineMiddlePoints[5], Main.RaceSplineMiddlePoints[11]), Car.CarPassedCheckPointsLength, 3);
         Assert.Equal(Main.RaceSplineMiddlePoints[11], Car.CarNextCheckPointTransform.position);
         AssertRibbonAround(11);
         Assert.Equal(1f, Car.TurboBoost);
