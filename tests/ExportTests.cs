@@ -9,6 +9,12 @@ using static Run;
 
 public class ExportTests
 {
+    /// <summary>The vectors of the OBJ lines that start with tag and a space.</summary>
+    static List<Vector3> Vectors(string[] obj, string tag)
+    {
+        return obj.Where(l => l.StartsWith(tag + " ")).Select(l => l.Split(' ')).Select(w => new Vector3(F(w[1]), F(w[2]), F(w[3]))).ToList();
+    }
+
     [Fact]
     public void StartWithGrassBatchGenerationWritesTheCombinedBatchAsObj()
     {
@@ -30,9 +36,9 @@ public class ExportTests
         // The grass quad (4 corners at +-0.5 in x and y, 2 triangles) scaled by 1.65, 1.1, 1.65, 8x8
         // times, each at its cell of 2 units (+-1) from -8, turned about y, merged in world space.
         Assert.Equal("g GrassBatch", obj[0]);
-        List<Vector3> v = obj.Where(l => l.StartsWith("v ")).Select(l => l.Split(' ')).Select(w => new Vector3(F(w[1]), F(w[2]), F(w[3]))).ToList();
+        List<Vector3> v = Vectors(obj, "v");
         Assert.Equal(256, v.Count);
-        List<Vector3> n = obj.Where(l => l.StartsWith("vn ")).Select(l => l.Split(' ')).Select(w => new Vector3(F(w[1]), F(w[2]), F(w[3]))).ToList();
+        List<Vector3> n = Vectors(obj, "vn");
         Assert.Equal(256, n.Count);
         Assert.Equal(256, obj.Count(l => l.StartsWith("vt ")));
         for (int j = 0; j < 64; j++)
