@@ -320,7 +320,7 @@ public partial class Main : MonoBehaviour
 			r.origin = new Vector3(p.x,TerrainRaycastHeight,p.z);
 			r.direction = Vector3.down;
 			
-			gTerrain.collider.Raycast(r,out tHit,TerrainRaycastDistance);
+			TerrainTransform.collider.Raycast(r,out tHit,TerrainRaycastDistance);
 		}
 		
 		return tHit;

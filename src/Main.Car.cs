@@ -300,7 +300,7 @@ public partial class Main : MonoBehaviour
         if (CarInteractionDistance == 0)
         {
             CarInteractionDistance = Car0OriginalBounds.size.x * 1.25f;
-            dk = CarInteractionDistance * 0.1f;
+            ShadowOffsetXZ = CarInteractionDistance * 0.1f;
         }
         //---------------------------------------------------------------------------------------
 

@@ -13,19 +13,19 @@ public partial class Main : MonoBehaviour
     public static Vector3 GetCarInputData()
     {
         //Gas and brake with WS arrow keys
-        float h = Input.GetAxis("Vertical");
+        float v = Input.GetAxis("Vertical");
         //Steer with AD arrow keys
-        float v = Input.GetAxis("Horizontal");
+        float h = Input.GetAxis("Horizontal");
         //If no keys are pressed, use touch buttons
         float hCompliant = 0;
         float vCompliant = 0;
         float bCompliant = 0;
 
-        if (v != 0 || h != 0)
+        if (h != 0 || v != 0)
         {
-            hCompliant = Helpers.sgnExtended(v);
-            vCompliant =  Mathf.Clamp(Helpers.sgnExtended(h), 0, 1);
-            bCompliant = -1 * Mathf.Clamp(Helpers.sgnExtended(h), -1, 0);
+            hCompliant = Helpers.sgnExtended(h);
+            vCompliant =  Mathf.Clamp(Helpers.sgnExtended(v), 0, 1);
+            bCompliant = -1 * Mathf.Clamp(Helpers.sgnExtended(v), -1, 0);
         }
         else
         {

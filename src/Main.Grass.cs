@@ -144,7 +144,7 @@ public partial class Main : MonoBehaviour
         //Instantiate grass objects
         float BaseGrassBatchObjectSetRowOffset = BaseGrassBatchSetWidth * 1.0f;
         int GrassBatchSetRowCount = Mathf.CeilToInt(TerrainSize / BaseGrassBatchObjectSetRowOffset);
-        int ShadowVertexRowCount =  65535;
+        int MaxShadowsBatchVertsCount =  65535;
 
         for (int Row = 0; Row < GrassBatchSetRowCount; Row++)
         {
@@ -232,7 +232,7 @@ public partial class Main : MonoBehaviour
                          GrassTransforms,
                          GrassShadowsBatch,
                          GrassShadowMaterial,
-                         ShadowVertexRowCount);
+                         MaxShadowsBatchVertsCount);
 
         Object.DestroyImmediate(OneGrassBatch);
     }

@@ -560,10 +560,10 @@ public partial class Main : MonoBehaviour
 
         if (Helpers.LastNotEqualCurrent(ref LastScreen, CurrentScreen))
         {
-            bool bPause = CurrentScreen == MenuScreens.Race;
-            PauseCar(!bPause);
+            bool bRace = CurrentScreen == MenuScreens.Race;
+            PauseCar(!bRace);
 
-            if (bPause)
+            if (bRace)
                 CurrentMusicNumber = CurrentRaceMusicNumber;
             else
                 CurrentMusicNumber = 0; // Title Screen music

@@ -16,7 +16,7 @@ public partial class Main : MonoBehaviour
         GameObject t = new GameObject("RaceSpline");
         t.AddComponent<MeshFilter>(); 
         t.AddComponent<MeshRenderer>();
-        s = t.AddComponent<SplineTrailRenderer>();
+        RaceSplineTrailRenderer = t.AddComponent<SplineTrailRenderer>();
         List<Vector3> vs = new List<Vector3>();
         float BorderOffsetDistance = TerrainOffset * 2;
         float ActualTerrainSize = TerrainSize - BorderOffsetDistance;
@@ -56,15 +56,15 @@ public partial class Main : MonoBehaviour
         vs.Add(vs[0]);
         vs.Add(vs[0]);
 
-        s.Init();
+        RaceSplineTrailRenderer.Init();
 
         for (int p = 0; p < vs.Count; p++)
         {
-            s.AddPoint(new Vector3(vs[p].x, 0, vs[p].z));
+            RaceSplineTrailRenderer.AddPoint(new Vector3(vs[p].x, 0, vs[p].z));
         }
 
         //Fit into terrain dimensions
-        int pCount = s.vertices.Count;
+        int pCount = RaceSplineTrailRenderer.vertices.Count;
         float minX = float.PositiveInfinity;
         float minY = float.PositiveInfinity;
         float maxX = float.NegativeInfinity;
@@ -72,8 +72,8 @@ public partial class Main : MonoBehaviour
 
         for (int p = 0; p < pCount; p++)
         {
-            float x = s.vertices[p].x;
-            float y = s.vertices[p].z;
+            float x = RaceSplineTrailRenderer.vertices[p].x;
+            float y = RaceSplineTrailRenderer.vertices[p].z;
 
             if (x < minX)
             {
@@ -106,23 +106,23 @@ public partial class Main : MonoBehaviour
 
         for (int p = 0; p < pCount; p++)
         {
-            s.vertices[p] -= new Vector3(avgX, 0, avgY);
-            s.vertices[p] = new Vector3(s.vertices[p].x * DifX, 0, s.vertices[p].z * DifY);
+            RaceSplineTrailRenderer.vertices[p] -= new Vector3(avgX, 0, avgY);
+            RaceSplineTrailRenderer.vertices[p] = new Vector3(RaceSplineTrailRenderer.vertices[p].x * DifX, 0, RaceSplineTrailRenderer.vertices[p].z * DifY);
         }
 
         for (int p = 0; p < pCount; p++)
         {
-            RaceSplineVertices.Add(GetVector3WithTerrainHeight(s.vertices[p], RaceSplineHeightOffset));
+            RaceSplineVertices.Add(GetVector3WithTerrainHeight(RaceSplineTrailRenderer.vertices[p], RaceSplineHeightOffset));
 
             RaceSplineColors.Add(new Color(255, 255, 255, 255));
         }
 
-        s.vertices = RaceSplineVertices;
-        s.mesh.colors32 = RaceSplineColors.ToArray();
-        s.mesh.MarkDynamic();
-        s.mesh.vertices = s.vertices.ToArray();
-        s.mesh.Optimize();
-        s.mesh.RecalculateBounds();
+        RaceSplineTrailRenderer.vertices = RaceSplineVertices;
+        RaceSplineTrailRenderer.mesh.colors32 = RaceSplineColors.ToArray();
+        RaceSplineTrailRenderer.mesh.MarkDynamic();
+        RaceSplineTrailRenderer.mesh.vertices = RaceSplineTrailRenderer.vertices.ToArray();
+        RaceSplineTrailRenderer.mesh.Optimize();
+        RaceSplineTrailRenderer.mesh.RecalculateBounds();
 
         t.renderer.material = RaceSplineMaterial;
 

@@ -271,7 +271,7 @@ public partial class Main: MonoBehaviour {
 				Car[CarNumber].shadowMesh.vertices = Car[CarNumber].shadowMeshVertices;
 			}
 		}
-		Car[CarNumber].shadow.position = Car [CarNumber].cTransform.position + new Vector3 (dk, 0.0f, dk);
+		Car[CarNumber].shadow.position = Car [CarNumber].cTransform.position + new Vector3 (ShadowOffsetXZ, 0.0f, ShadowOffsetXZ);
 	}
 
 	public static bool IsSquareOfCar(int sn, int CarNumber) {
@@ -402,8 +402,8 @@ public partial class Main: MonoBehaviour {
 			}
 		}
 		
-		s.mesh.MarkDynamic ();
-		s.mesh.colors32 = RaceSplineColors.ToArray ();
+		RaceSplineTrailRenderer.mesh.MarkDynamic ();
+		RaceSplineTrailRenderer.mesh.colors32 = RaceSplineColors.ToArray ();
 	}
 
 	private int GetSeconds(float Seconds) {
@@ -425,17 +425,17 @@ public partial class Main: MonoBehaviour {
 			carn.Add (i);	
 		}
 		// sort
-		int tempst = -1;
-		int tempstBase = -1;
+		int tempCount = -1;
+		int tempCarNumber = -1;
 		for (int i = 0; i < cpc.Count; i++) {
 			for (int j = 0; j < cpc.Count-1; j++) {
 				if (cpc[j] < cpc[j+1]) {
-					tempst = cpc[j+1];
-					tempstBase = carn[j+1];
+					tempCount = cpc[j+1];
+					tempCarNumber = carn[j+1];
 					cpc[j+1] = cpc[j];
 					carn[j+1] = carn[j];
-					cpc[j] = tempst;
-					carn[j] = tempstBase;
+					cpc[j] = tempCount;
+					carn[j] = tempCarNumber;
 				}
 			}
 		}
@@ -535,9 +535,9 @@ public partial class Main: MonoBehaviour {
 					}
 					Car [CarNumber].CarNextCheckPoint = NextCheckPoint;
 					
-					Vector3 CurrectTarget = RaceSplineMiddlePoints[Car[CarNumber].CarNextCheckPoint];
+					Vector3 CurrentTarget = RaceSplineMiddlePoints[Car[CarNumber].CarNextCheckPoint];
 					Car[CarNumber].CarNextRaceHeightedSplinePoint = GetVector3WithTerrainHeight(
-						CurrectTarget,
+						CurrentTarget,
 						Car0OriginalBounds.size.y * 0.5f
 					);
 				}
@@ -595,7 +595,7 @@ public partial class Main: MonoBehaviour {
 				float xv = InputData.x;
 				float zv = InputData.y;
 				float sv = InputData.z;
-				float pc_value = 0.0f;
+				float motorInput = 0.0f;
 				float brakeInput = 0.0f;
 				if(zv > GEARSPEEDMIN){
 					Car[CarNumber].cControl.gearInput = 1;
@@ -610,13 +610,13 @@ public partial class Main: MonoBehaviour {
 					brakeInput = 1.0f;
 				}
 				if (zv > 0.0f) {
-					pc_value = zv;
+					motorInput = zv;
 				}
 				else if (sv > 0.0f) {
-					pc_value = sv;
+					motorInput = sv;
 				}
 				Car[CarNumber].cControl.steerInput = xv;
-				Car[CarNumber].cControl.motorInput = pc_value;
+				Car[CarNumber].cControl.motorInput = motorInput;
 				Car[CarNumber].cControl.brakeInput = brakeInput;
 			}
 		}// if gameobject active

@@ -28,9 +28,9 @@ public partial class Main : MonoBehaviour
 
 	public static void InstantiateTerrain()
 	{
-		gTerrain = new GameObject("Terrain").transform;
-		MeshFilter gmf = gTerrain.gameObject.AddComponent<MeshFilter>();
-		MeshRenderer gmr = gTerrain.gameObject.AddComponent<MeshRenderer>();
+		TerrainTransform = new GameObject("Terrain").transform;
+		MeshFilter gmf = TerrainTransform.gameObject.AddComponent<MeshFilter>();
+		MeshRenderer gmr = TerrainTransform.gameObject.AddComponent<MeshRenderer>();
 		int Q = TerrainResolution + 1;
 		Mesh mesh = Helpers.InstantiatePlaneMesh(TerrainSize, TerrainSize, Q);
 		Vector3[] tBaseMeshVerts = mesh.vertices;
@@ -65,10 +65,10 @@ public partial class Main : MonoBehaviour
 		float s = TerrainSize/24f;
 		TerrainMaterial.SetTextureScale("_MainTex", new Vector2(s,s));
 		TerrainMaterial.color = TerrainColor;
-		gTerrain.renderer.sharedMaterial = TerrainMaterial;
-		gTerrain.gameObject.layer = (int)TerrainLayerMask;
+		TerrainTransform.renderer.sharedMaterial = TerrainMaterial;
+		TerrainTransform.gameObject.layer = (int)TerrainLayerMask;
 
-		MeshCollider mc = gTerrain.gameObject.AddComponent<MeshCollider>();
+		MeshCollider mc = TerrainTransform.gameObject.AddComponent<MeshCollider>();
 		mc.sharedMesh = mesh;
 	}
 

@@ -78,7 +78,7 @@ public partial class Main : MonoBehaviour {
     public static float CarPassedSeconds = 0f;
     public static int LastCarSecondsInt = 0;
     public static List<CarClass> Car = new List<CarClass>();
-    public static float dk = 0f;
+    public static float ShadowOffsetXZ = 0f;
     public static float CarTimerForBeingFirstTime = 0f;
     public static int OpponentCarsCount = 0;
     public static string LevelKey = "Level";
@@ -119,7 +119,7 @@ public partial class Main : MonoBehaviour {
     public static Material[] CarOpponentsLod1Material = new Material[6];
     public static LayerMask TerrainLayerMask;
     public static LayerMask InterfaceLayerMask;
-    public static Transform gTerrain;
+    public static Transform TerrainTransform;
     public static Material TerrainMaterial;
     public static Transform SkyTransform;
     public static float SkyAngle;
@@ -136,7 +136,7 @@ public partial class Main : MonoBehaviour {
     public static Transform TitleScreenTransform;
     public static Texture2D TitleScreenTexture;
     public static Texture2D InfoScreenTexture;
-    public static SplineTrailRenderer s;
+    public static SplineTrailRenderer RaceSplineTrailRenderer;
     public static float DiagonalK;
     public static int LastCar0TimerOfBeingFirstInt;
     public static float Car0TimerOfBeingFirst;
@@ -533,7 +533,7 @@ public partial class Main : MonoBehaviour {
         ShadowMeshFilter.sharedMesh = Car[CarNumber].shadowMesh;
 
         Car[CarNumber].shadow.renderer.sharedMaterial = ShadowMaterial;
-        Car[CarNumber].shadow.position = Car[CarNumber].cTransform.position + new Vector3(dk, 0f, dk);
+        Car[CarNumber].shadow.position = Car[CarNumber].cTransform.position + new Vector3(ShadowOffsetXZ, 0f, ShadowOffsetXZ);
     }
 
     //Update object shadows

@@ -53,9 +53,9 @@ public class TextToTexture : MonoBehaviour
 		// Texture y grows upward while rows are counted from the top, hence the flip: with 10
 		// cells a side, fn 23 gives column 3 and row 2, so x = 3*rx and y = (10-1-2)*ry = 7*ry.
 		int fnr = fn%fontSideCount;
-		float r_y_shift = fnr;
-		float r_x = fontSideCount-1-(int)((fn-fnr)/fontSideCount);
-		sr = new Rect(r_y_shift*rx, r_x*ry, rx, ry);
+		float r_column = fnr;
+		float r_row = fontSideCount-1-(int)((fn-fnr)/fontSideCount);
+		sr = new Rect(r_column*rx, r_row*ry, rx, ry);
 		
 		//Replacing string with " " gives not always updated rectangle pixels, don't know why. Better to make sizes hardcoded.
 		if(fn != GetSymbolNumber(" ")) 
@@ -82,11 +82,11 @@ public class TextToTexture : MonoBehaviour
 			}
 			// Pads by 2 pixels: ink in columns 10..40 gives width 40-10+4 = 34 and x shifted by
 			// 10-2 = 8; a cell with no ink gets the padding alone.
-			int ShrinkAmountPixels = 2;
-			sr.width = Mathf.Max(MaxX - MinX, 0) + ShrinkAmountPixels*2;
-			sr.x += MinX - ShrinkAmountPixels;
+			int PaddingPixels = 2;
+			sr.width = Mathf.Max(MaxX - MinX, 0) + PaddingPixels*2;
+			sr.x += MinX - PaddingPixels;
 			if(sr.x < 0){sr.x = 0;}
-			sr.height = MaxY + ShrinkAmountPixels*2; 
+			sr.height = MaxY + PaddingPixels*2; 
 			
 			// Clamps the rect to the atlas's right and top edges so later pixel reads stay inside
 			// the array.

@@ -17,7 +17,7 @@ public class GameFlowTests
         Assert.Equal("MainMenu", s["screen"]);
         Assert.Equal("TitleScreenPicture", s["active"]);
         Assert.Contains("sound Music1", s["host"]);
-        Assert.NotNull(Main.gTerrain);
+        Assert.NotNull(Main.TerrainTransform);
         Assert.True(Main.Trees.Count > 0 && Main.Bushes.Count > 0 && Main.Animals.Count > 0);
         Assert.Equal(7, Main.Car.Count);
         Assert.NotNull(Main.ShadowMap);
