@@ -53,8 +53,7 @@ public class Helpers : MonoBehaviour
 	public static void ScaleObjectMesh(GameObject g, Vector3 s)
 	{
 		// Edits the shared mesh, so every object using that mesh changes too.
-		Mesh m = g.GetComponent<MeshFilter>().sharedMesh;
-		ScaleMesh(m, s);
+		ScaleMesh(g.GetComponent<MeshFilter>().sharedMesh, s);
 	}
 	
 	public static float RandomFloat(int x, int seed)
@@ -71,7 +70,7 @@ public class Helpers : MonoBehaviour
         // Turns the 0..1 value into a slice index: IntCount 4 and a float of 0.6 give 0.6 / 0.25 =
         // 2.4, truncated to 2.
         float randomFloat = RandomFloat(x, seed);
-        float intFrac = 1f / (float)IntCount;
+        float intFrac = 1f / IntCount;
         return (int)(randomFloat / intFrac);
     }
  
@@ -150,7 +149,7 @@ public class Helpers : MonoBehaviour
             int[] triangles = m.GetTriangles(matN);
             // OBJ indices start at 1. One index serves position, UV and normal because Unity
             // stores them per vertex.
-            for(int i=0;i<(int)triangles.Length;i+=3)
+            for(int i=0;i<triangles.Length;i+=3)
             {
                 r.Append(string.Format("f {0}/{0}/{0} {1}/{1}/{1} {2}/{2}/{2}\n", 
                 triangles[i]+1, triangles[i+2]+1, triangles[i+1]+1));
@@ -330,15 +329,12 @@ Profiler.EndSample ();
 
 	public static Bounds GetSummaryBoundsOfAllObjectRenderers(Transform t, bool OnlyEnabledRenderers = true)
 	{
-		Renderer[] gRenderers = t.GetComponentsInChildren<Renderer>();
-		Bounds gBounds = GetSummaryBoundsOfAllObjectRenderers(gRenderers, OnlyEnabledRenderers);
-		return gBounds;
+		return GetSummaryBoundsOfAllObjectRenderers(t.GetComponentsInChildren<Renderer>(), OnlyEnabledRenderers);
 	}	
 	
 	public static Vector3 GetGameObjectAddPositionForCentering(Transform t)
 	{
-		Bounds gBounds = GetSummaryBoundsOfAllObjectRenderers(t);
-		return GetGameObjectAddPositionForCentering(t, gBounds);
+		return GetGameObjectAddPositionForCentering(t, GetSummaryBoundsOfAllObjectRenderers(t));
 	}
 	
 	/// <summary>
@@ -366,7 +362,7 @@ public static Mesh InstantiatePlaneMesh(float width = 1.0f, float length = 1.0f,
         var uvs = new Vector2[TotalVerticesCount];
         var triangles = new int[RowCountMinus1 * RowCountMinus1 * 6];
 
-        float ScaleTexX = (float)RowCountMinus1;
+        float ScaleTexX = RowCountMinus1;
         float sx = width / ScaleTexX;
         float sz = length / ScaleTexX;
         Vector3 shiftToCenter = new Vector3(-width * 0.5f, 0.0f, -length * 0.5f);
@@ -455,7 +451,7 @@ public static void RotateMesh(Mesh m, Quaternion r)
     #region Resolution
     static public float GetResolutionAspect()
     {
-        return ((float)Screen.width / (float)Screen.height);
+        return ((float)Screen.width / Screen.height);
     }
     #endregion
 	

@@ -39,8 +39,7 @@ public class InterfaceHelpers : MonoBehaviour {
                 top = p.y;
             }
         }
-        Vector4 result = new Vector4(left, right, bottom, top);
-        return result;
+        return new Vector4(left, right, bottom, top);
     }
 
     /// <summary>
@@ -111,7 +110,7 @@ public class InterfaceHelpers : MonoBehaviour {
         }
         // The shadow shift shrinks as resolution grows. For example, a tResolution of 256 gives
         // 2.56 / 256 = 0.01 in UV units.
-        float offset = 2.56f / (float)tp.tResolution;
+        float offset = 2.56f / tp.tResolution;
         mat.SetTextureOffset("_ShadowTex", new Vector2(-offset, offset));
 
         return gp.transform;
@@ -142,8 +141,7 @@ public class InterfaceHelpers : MonoBehaviour {
     public static void UpdateInterfacePlane(Transform gp, Vector2 p, Vector2 s, float zOffset) {
         // Depth is the near clip plane plus zOffset, so zOffset sets how far in front of the
         // camera the panel sits; p is in viewport units.
-        Vector3 worldPosition = Main.InterfaceCamera.ViewportToWorldPoint(new Vector3(p.x, p.y, Main.InterfaceCamera.nearClipPlane + zOffset));
-        gp.position = worldPosition;
+        gp.position = Main.InterfaceCamera.ViewportToWorldPoint(new Vector3(p.x, p.y, Main.InterfaceCamera.nearClipPlane + zOffset));
 
         Helpers.LookAtCameraWithConstantView(ref gp, Main.InterfaceCamera);
 
@@ -155,8 +153,7 @@ public class InterfaceHelpers : MonoBehaviour {
         // The panel is scaled in proportion to the mismatch. For example, a requested width of 0.2
         // against a measured 0.1 doubles localScale.x; the z scale stays unchanged.
         if ((!Mathf.Approximately(s.x, width)) || (!Mathf.Approximately(s.y, height))) {
-            Vector3 newScale = new Vector3(gp.localScale.x * (s.x / width), gp.localScale.y * (s.y / height), gp.localScale.z);
-            gp.localScale = newScale;
+            gp.localScale = new Vector3(gp.localScale.x * (s.x / width), gp.localScale.y * (s.y / height), gp.localScale.z);
         }
     }
 

@@ -18,8 +18,8 @@ public partial class Main : MonoBehaviour
 			Destroy(g);
 		}
 		
-		float SquareSize = (float)TerrainSize / (float)AnimalsRowCount;
-		float delta = SquareSize*3.0f/(float)4.0f;
+		float SquareSize = (float)TerrainSize / AnimalsRowCount;
+		float delta = SquareSize*3.0f/4.0f;
 		Vector3 CenterOffset = new Vector3(TerrainSizeHalf,0.0f,TerrainSizeHalf);
 			
 		AnimalsTransform = new GameObject("Animals").transform;
@@ -333,12 +333,7 @@ public partial class Main : MonoBehaviour
 	
 	public static float GetTerrainHeightAtPoint(Vector3 p)
 	{
-		float h = 0.0f;
-		
-		RaycastHit tHit = GetTerrainRaycastHitAtPoint(p);
-		h = GetTerrainHeightAtPoint(tHit);
-		
-		return h;
+		return GetTerrainHeightAtPoint(GetTerrainRaycastHitAtPoint(p));
 	}
 	
 	public static float GetTerrainHeightAtPoint(RaycastHit hit)
@@ -358,13 +353,11 @@ public partial class Main : MonoBehaviour
 	
 	public static float GetSquareSize()
 	{
-		return (float)TerrainSize / (float)SectorsResolution;
+		return (float)TerrainSize / SectorsResolution;
 	}
 	
 	public static int GetSquareNumber(Vector3 p)
 	{
-		int squareNum = -1;
-		
 		Vector3 CenterOffset = new Vector3(TerrainSizeHalf,0.0f,TerrainSizeHalf);
 		Vector3 PosCenter = p + CenterOffset;
 		
@@ -373,9 +366,7 @@ public partial class Main : MonoBehaviour
 		int n1 = Mathf.FloorToInt( Helpers.FracInverted(PosCenter.x,SectorSize)/SectorSize );
 		int n2 = Mathf.FloorToInt( Helpers.FracInverted(PosCenter.z,SectorSize)/SectorSize );
 		
-		squareNum = n2*SectorsResolution + n1;
-		
-		return squareNum;
+		return n2*SectorsResolution + n1;
 	}
 	
 	public static int GetSquareXNumber(int n)
@@ -396,8 +387,7 @@ public partial class Main : MonoBehaviour
 		int nz = GetSquareZNumber(n);
 		float SectoSize = GetSquareSize();
 		
-		Vector3 p = new Vector3((float)(nx + 0.5f)*SectoSize,0.0f,(float)(nz + 0.5f)*SectoSize)-CenterOffset;
-		return p;
+		return new Vector3((nx + 0.5f)*SectoSize,0.0f,(nz + 0.5f)*SectoSize)-CenterOffset;
 	}
 	
 	public class BatchElementClass

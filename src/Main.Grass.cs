@@ -15,13 +15,12 @@ public partial class Main : MonoBehaviour
     {
         Transform GrassTransform = new GameObject("BaseGrassBatch").transform;
         List<Transform> GrassTransforms = new List<Transform>();
-        float Offset = offsetMultiplier;
-        float fiOffset = Offset * (GrassRowCount * 0.5f);
+        float fiOffset = offsetMultiplier * (GrassRowCount * 0.5f);
         Vector3 HalfFieldSize = new Vector3(fiOffset, 0, fiOffset);
 
         float fGrassOffsetXZ;
 
-        fGrassOffsetXZ = Offset * 0.5f;
+        fGrassOffsetXZ = offsetMultiplier * 0.5f;
 
         for (int Row = 0; Row < GrassRowCount; Row++)
         {
@@ -29,8 +28,8 @@ public partial class Main : MonoBehaviour
             {
                 int fiGrassNumber = Row * GrassRowCount + Column;
 
-                float x = Column * Offset;
-                float z = Row * Offset;
+                float x = Column * offsetMultiplier;
+                float z = Row * offsetMultiplier;
 
                 float Rand = Helpers.RandomFloat(fiGrassNumber, Seed);
 

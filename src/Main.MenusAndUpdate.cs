@@ -182,13 +182,11 @@ public partial class Main : MonoBehaviour
 
                 if (CurrentScreen == MenuScreens.CarChoosing)
                 {
-                    int cmn = Car0MaterialNumber - 1;
-                    UpdateCarChoosingCarMaterialNumber(cmn);
+                    UpdateCarChoosingCarMaterialNumber(Car0MaterialNumber - 1);
                 }
                 else if (CurrentScreen == MenuScreens.RaceChoosing)
                 {
-                    int sn = Seed - 1;
-                    UpdateRaceChoosingSeedNumber(sn);
+                    UpdateRaceChoosingSeedNumber(Seed - 1);
                 }
             }
             else
@@ -196,13 +194,11 @@ public partial class Main : MonoBehaviour
             {
                 if (CurrentScreen == MenuScreens.CarChoosing)
                 {
-                    int cmn = Car0MaterialNumber - 1;
-                    UpdateCarChoosingCarMaterialNumber(cmn);
+                    UpdateCarChoosingCarMaterialNumber(Car0MaterialNumber - 1);
                 }
                 else
                 {
-                    int sn = Seed - 1;
-                    UpdateRaceChoosingSeedNumber(sn);
+                    UpdateRaceChoosingSeedNumber(Seed - 1);
                 }
             }
 
@@ -229,13 +225,11 @@ public partial class Main : MonoBehaviour
 
                 if (CurrentScreen == MenuScreens.CarChoosing)
                 {
-                    int cmn = Car0MaterialNumber + 1;
-                    UpdateCarChoosingCarMaterialNumber(cmn);
+                    UpdateCarChoosingCarMaterialNumber(Car0MaterialNumber + 1);
                 }
                 else if (CurrentScreen == MenuScreens.RaceChoosing)
                 {
-                    int sn = Seed + 1;
-                    UpdateRaceChoosingSeedNumber(sn);
+                    UpdateRaceChoosingSeedNumber(Seed + 1);
                 }
             }
             else
@@ -243,13 +237,11 @@ public partial class Main : MonoBehaviour
             {
                 if (CurrentScreen == MenuScreens.CarChoosing)
                 {
-                    int cmn = Car0MaterialNumber + 1;
-                    UpdateCarChoosingCarMaterialNumber(cmn);
+                    UpdateCarChoosingCarMaterialNumber(Car0MaterialNumber + 1);
                 }
                 else
                 {
-                    int sn = Seed + 1;
-                    UpdateRaceChoosingSeedNumber(sn);
+                    UpdateRaceChoosingSeedNumber(Seed + 1);
                 }
             }
 
@@ -427,7 +419,7 @@ public partial class Main : MonoBehaviour
             {
                 float vertDefSize = 0.75f / (InstructionLine.Count - 1f);
                 InstructionLineTextPlanePosition[ii] = new Vector2(0.5f, vertDefSize * (InstructionLine.Count - 1 - ii) + 0.125f);
-                float scale = (float)InstructionLineTextPlane[ii].tResolution / 1024f;
+                float scale = InstructionLineTextPlane[ii].tResolution / 1024f;
                 float scaleSize = InstructionTextPlaneSize * scale;
                 InterfaceHelpers.UpdateInterfaceTextPlane(InstructionLineTextPlane[ii], InstructionLineTextPlanePosition[ii], new Vector2(scaleSize, scaleSize * ResolutionAspect), 10f);
             }
@@ -455,7 +447,7 @@ public partial class Main : MonoBehaviour
             {
                 float vertDefSize = 0.75f / (FinishTextLine.Count - 1f);
                 FinishTextLineTextPlanePosition[ii] = new Vector2(0.5f, vertDefSize * (FinishTextLine.Count - 1 - ii) + 0.125f);
-                float scale = (float)FinishTextLineTextPlane[ii].tResolution / 768f;
+                float scale = FinishTextLineTextPlane[ii].tResolution / 768f;
                 float scaleSize = FinishTextTextPlaneSize * scale;
                 InterfaceHelpers.UpdateInterfaceTextPlane(FinishTextLineTextPlane[ii], FinishTextLineTextPlanePosition[ii], new Vector2(scaleSize, scaleSize * ResolutionAspect), 10f);
             }
@@ -472,7 +464,7 @@ public partial class Main : MonoBehaviour
     private void SetAnotherRaceMusicNumber()
     {
         CurrentRaceMusicNumber++;
-        if (CurrentRaceMusicNumber > 2)
+        if (CurrentRaceMusicNumber > MusicSound.Length - 1)
             CurrentRaceMusicNumber = 1;
     }
 

@@ -26,7 +26,7 @@ public partial class Main : MonoBehaviour
         //Add audio source to camera
         MusicSoundSource = Camera.main.gameObject.AddComponent<AudioSource>();
 
-        for (int m = 0; m < 3; m++)
+        for (int m = 0; m < MusicSound.Length; m++)
         {
             MusicSound[m] = Resources.Load("Sounds/Music" + (m+1).ToString()) as AudioClip;
         }

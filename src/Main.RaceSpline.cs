@@ -220,10 +220,7 @@ public partial class Main : MonoBehaviour
     /// </summary>
     public static int GetNearestRaceSplinePoint(Vector3 p, int PointsCount)
     {
-        List<int> PointsNum = GetRaceSplineMiddlePointsSortedByDistance(p);
-        int ClosestPointNumber = PointsNum[PointsCount];
-
-        return ClosestPointNumber;
+        return GetRaceSplineMiddlePointsSortedByDistance(p)[PointsCount];
     }
 
     /// <summary>

@@ -170,7 +170,7 @@ public partial class Main : MonoBehaviour
 			FinishTextLineTextPlane[i].tPlane = InterfaceHelpers.InstantiateInterfaceText("FinishTextLine"+i.ToString(), FinishTextLine[i], FinishTextLineTextPlane[i], new Color (1f,1f,1f,1f));
 			FinishTextLineTextPlanePosition.Add(new Vector2(0f,0f));
 		}
-		GameObject oButtonsAndMeshes = (GameObject)Instantiate((GameObject)Resources.Load("Prefabs/Buttons"));
+		GameObject oButtonsAndMeshes = (GameObject)Instantiate(Resources.Load("Prefabs/Buttons"));
 		ButtonsMeshesTransform = oButtonsAndMeshes.transform;
 		ButtonsMeshesTransform.gameObject.layer = (int)InterfaceLayerMask;
 		SeedTextPlane.tResolution = 128;

@@ -136,7 +136,7 @@ public partial class Main: MonoBehaviour {
 		BaseCarBodyColliderMesh = (Resources.Load("Meshes/Cars/BaseCarBodyCollider") as GameObject).GetComponent<MeshFilter>().sharedMesh;
 		CarWheelPrefab = Resources.Load("Prefabs/CarWheel") as GameObject;
 		CarImposter = Resources.Load("Prefabs/Imposters/Car_Imposter") as GameObject;
-		for (int i = 0; i < 6; i++) {
+		for (int i = 0; i < CarOpponentsMaterial.Length; i++) {
 			CarMaterial.Add (Resources.Load("Materials/Cars/Car"+(i+1)) as Material);
 			CarMaterial[i].SetFloat("_TerrainSize",TerrainSize);
 			CarMaterial[i].color = new Color(1.0f,1.0f,1.0f,1.0f);
@@ -298,12 +298,7 @@ public partial class Main: MonoBehaviour {
 		int CurrentSquareNumber7 = CategoryStartZN + xP;
 		int CurrentSquareNumber8 = CategoryStartZN + xN;
 		
-		bool isResult = false;
-		if (sn == CarSquareNumber[CarNumber] || sn == CurrentSquareNumber || sn == CurrentSquareNumber2 || sn == CurrentSquareNumber3 || sn == CurrentSquareNumber4 || sn == CurrentSquareNumber5 || sn == CurrentSquareNumber6 || sn == CurrentSquareNumber7 || sn == CurrentSquareNumber8) {
-			isResult = true;
-		}
-
-		return isResult;
+		return sn == CarSquareNumber[CarNumber] || sn == CurrentSquareNumber || sn == CurrentSquareNumber2 || sn == CurrentSquareNumber3 || sn == CurrentSquareNumber4 || sn == CurrentSquareNumber5 || sn == CurrentSquareNumber6 || sn == CurrentSquareNumber7 || sn == CurrentSquareNumber8;
 	}
 
 	private void UpdateTreesNumbersListInCarSquares(int CarNumber) {
@@ -390,14 +385,14 @@ public partial class Main: MonoBehaviour {
 				for (int j = 0; j < 4; j++) {
 					int CurrentVertexNumber = i+j;
 					// hide
-					RaceSplineColors[CurrentVertexNumber] = new Color32((byte)0,(byte)0,(byte)0,(byte)0);
+					RaceSplineColors[CurrentVertexNumber] = new Color32(0,0,0,0);
 				}
 			}
 			else {
 				for (int j = 0; j < 4; j++) {
 					int CurrentVertexNumber = i+j;
 					// make visible
-					RaceSplineColors[CurrentVertexNumber] = new Color32((byte)255,(byte)255,(byte)255,(byte)255);
+					RaceSplineColors[CurrentVertexNumber] = new Color32(255,255,255,255);
 				}
 			}
 		}
@@ -505,11 +500,7 @@ public partial class Main: MonoBehaviour {
 	}
 
 	private bool IsCheckpointNumberTurboBoosted(int CheckPointNumber) {
-		bool isResult = false;
-		if (CheckPointNumber >= CheckPointsCount*TurboBoostCountFactor) {
-			isResult = true;
-		}
-		return isResult;
+		return CheckPointNumber >= CheckPointsCount*TurboBoostCountFactor;
 	}
 
 	private void SetTurboBoostOnCar(int CarNumber) {

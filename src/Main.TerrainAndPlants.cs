@@ -22,7 +22,7 @@ public partial class Main : MonoBehaviour
 	}
 
 	public static float GetTerrainSquareSize() {
-		return ((float)TerrainSize) / ((float)TerrainResolution);
+		return ((float)TerrainSize) / TerrainResolution;
 	}
 
 
@@ -81,7 +81,7 @@ public partial class Main : MonoBehaviour
 		rb.useGravity = false;
 		rb.constraints = RigidbodyConstraints.FreezeAll;
 		rb.isKinematic = true;
-		Car[CarNumber].TreeCollider.position = new Vector3((float)TerrainSize,0f,(float)TerrainSize);
+		Car[CarNumber].TreeCollider.position = new Vector3(TerrainSize,0f,TerrainSize);
     }
 
 
@@ -93,7 +93,7 @@ public partial class Main : MonoBehaviour
 		rb.useGravity = false;
 		rb.constraints = RigidbodyConstraints.FreezeAll;
 		rb.isKinematic = true;
-		Car[CarNumber].AnimalCollider.position = new Vector3((float)TerrainSize,0f,(float)TerrainSize);
+		Car[CarNumber].AnimalCollider.position = new Vector3(TerrainSize,0f,TerrainSize);
     }
 
 	public static GameObjectsBatch GetNewGameObjectsBatch(int obn, int ObjectToBatchVertsCount)
@@ -169,7 +169,7 @@ public partial class Main : MonoBehaviour
 		TreeBarkMesh = new Mesh[TreeMesh.Count];
 
 		TreesTransform = new GameObject("Trees").transform;
-		float Tree_Square = (float)TerrainSize / (float)TreesRowCount;
+		float Tree_Square = (float)TerrainSize / TreesRowCount;
 		float Tree_OffsetLocal = Tree_Square * 0.75f; //max obszar w którym losowany jest punkt zasadzenia drzewa w obrębie obszaru o szerokości Tree_Square
 		Vector3 tv3 = new Vector3(TerrainSizeHalf,0,TerrainSizeHalf);
 
@@ -261,7 +261,7 @@ public partial class Main : MonoBehaviour
 		BushMaterial.SetFloat("FlatteningMultiplier", BushesFlatteningMultiplier );
 
 
-	    float Bush_Square = (float)TerrainSize / (float)BushesRowCount;
+	    float Bush_Square = (float)TerrainSize / BushesRowCount;
 	    float Bush_OffsetLocal = Bush_Square * 0.75f; //max obszar w którym losowany jest punkt zasadzenia drzewa w obrębie obszaru o szerokości Tree_Square
 		Vector3 tv3 = new Vector3(TerrainSizeHalf,0,TerrainSizeHalf);
 

@@ -42,9 +42,9 @@ public partial class Main : MonoBehaviour {
     public static float PlacesUpdateTime = 0f;
     public static float PlacesUpdateTimePeriod = 0.25f;
     public static float BushRustleUpdateTime = 0f;
-    public static float BushRustleUpdateTimePeriod = (float)1 / 10;
+    public static float BushRustleUpdateTimePeriod = 1f / 10;
     public static float TreesAndAnimalsCollidersUpdateTime = 0f;
-    public static float TreesAndAnimalsCollidersUpdateTimePeriod = (float)1 / 8;
+    public static float TreesAndAnimalsCollidersUpdateTimePeriod = 1f / 8;
 
     //Trees,bushes and animals variables
     public static float TerrainSizeK = TerrainSize / 768f;
@@ -116,7 +116,7 @@ public partial class Main : MonoBehaviour {
 
     //Scene resources, objects and GameObjects variables
     public static Material[] CarOpponentsMaterial = new Material[6];
-    public static Material[] CarOpponentsLod1Material = new Material[6];
+    public static Material[] CarOpponentsLod1Material = new Material[CarOpponentsMaterial.Length];
     public static LayerMask TerrainLayerMask;
     public static LayerMask InterfaceLayerMask;
     public static Transform TerrainTransform;
@@ -152,7 +152,7 @@ public partial class Main : MonoBehaviour {
     public static bool CarImpacted = false;
     public static float BaseMusicVolume = 0.5f;
     public static AudioClip[] MusicSound = new AudioClip[3];
-    public static float[] MusicSoundLastTime = new float[3];
+    public static float[] MusicSoundLastTime = new float[MusicSound.Length];
     public static int LastMusicNumber = -1;
     public static int CurrentMusicNumber = 0;
     public static int CurrentRaceMusicNumber = 1;
@@ -509,11 +509,9 @@ public partial class Main : MonoBehaviour {
         Vector3 GameObjectAddPosition = (forcedToGameObjectCenter ? GameObjectAddPositionForCentering : Vector3.zero);
         RaycastHit terrainRaycastHit = GetTerrainRaycastHitAtPoint(p);
         if (rotate) {
-            Quaternion terrainRaycastHitRotation = GetTerrainRaycastHitRotationAtPoint(terrainRaycastHit);
-            t.rotation = terrainRaycastHitRotation;
+            t.rotation = GetTerrainRaycastHitRotationAtPoint(terrainRaycastHit);
         }
-        Vector3 terrainRaycastHitPositionWithTerrainHeightOffset = GetVector3WithTerrainHeight(terrainRaycastHit, h * 0.5f);
-        t.position = terrainRaycastHitPositionWithTerrainHeightOffset + GameObjectAddPosition;
+        t.position = GetVector3WithTerrainHeight(terrainRaycastHit, h * 0.5f) + GameObjectAddPosition;
     }
 
     //Shadow

@@ -47,14 +47,14 @@ public class TextToTexture : MonoBehaviour
 		
 		int tcw = Main.FontTexture.width;
 		int tch = Main.FontTexture.height;
-		float Part = 1.0f/(float)fontSideCount;
+		float Part = 1.0f/fontSideCount;
 		float rx = Mathf.Floor(Part*tcw);
 		float ry = Mathf.Floor(Part*tch);
 		// Texture y grows upward while rows are counted from the top, hence the flip: with 10
 		// cells a side, fn 23 gives column 3 and row 2, so x = 3*rx and y = (10-1-2)*ry = 7*ry.
 		int fnr = fn%fontSideCount;
 		float r_column = fnr;
-		float r_row = fontSideCount-1-(int)((fn-fnr)/fontSideCount);
+		float r_row = fontSideCount-1-(fn-fnr)/fontSideCount;
 		sr = new Rect(r_column*rx, r_row*ry, rx, ry);
 		
 		//Replacing string with " " gives not always updated rectangle pixels, don't know why. Better to make sizes hardcoded.
@@ -143,8 +143,7 @@ public class TextToTexture : MonoBehaviour
 	
 	public static Rect GetSymbolRect(string s)
 	{
-		int fn = GetSymbolNumber(s);
-		return GetSymbolRect(fn);
+		return GetSymbolRect(GetSymbolNumber(s));
 	}
 	
 	/// <summary>

@@ -22,14 +22,12 @@ public class TextureHelpers : MonoBehaviour {
 		irx = (float)width/newWidth;
 		iry = (float)height/newHeight;
 		
-		int width_local = width;
-		int nhl=newHeight,nwl=newWidth;
-		for(int yin=0;yin<nhl;yin++)
+		for(int yin=0;yin<newHeight;yin++)
 		{
 			// The source row offset is computed once per destination row.
-			int widprod =  Mathf.FloorToInt(iry*yin)*width_local;
-			int yinprod =  yin*nwl;
-			for(int xin=0;xin<nwl;xin++)
+			int widprod =  Mathf.FloorToInt(iry*yin)*width;
+			int yinprod =  yin*newWidth;
+			for(int xin=0;xin<newWidth;xin++)
 			{
 				nc[yinprod + xin] = c[Mathf.FloorToInt(xin*irx) + widprod];
 			}
@@ -83,9 +81,7 @@ public class TextureHelpers : MonoBehaviour {
 		
 	public static Color32[] GetPartOfTheTextureColors (Texture2D sTexture, Rect TexturePart)
 	{
-		Color32[] csTexture = sTexture.GetPixels32(0);
-		
-		return GetPartOfTheColors(csTexture, sTexture.width, sTexture.height, TexturePart);
+		return GetPartOfTheColors(sTexture.GetPixels32(0), sTexture.width, sTexture.height, TexturePart);
 	}
 	
 	public static Texture2D GetPartOfTheTexture (Texture2D sTexture, Rect TexturePart, TextureFormat tf) 
@@ -201,7 +197,7 @@ public class TextureHelpers : MonoBehaviour {
 						// alpha mode zeroes RGB, and the byte casts truncate.
 						cb[iy * w + ix] = 
 							(!BlurOnlyAlpha) ? 
-							new Color32((byte)colors.x, (byte)colors.y, (byte)colors.z, (byte)255)
+							new Color32((byte)colors.x, (byte)colors.y, (byte)colors.z, 255)
 							: new Color32(0,0,0,(byte)colors.w);
 					}
 				}

@@ -19,7 +19,7 @@ public class TouchControl : MonoBehaviour
 	/// <summary>
 	/// Indexed by Part values, with four slots matching Part.Count.
 	/// </summary>
-	public static TouchButtonClass[] TouchButton = new TouchButtonClass[4];
+	public static TouchButtonClass[] TouchButton = new TouchButtonClass[(int)Part.Count];
 	public enum Part {ArrowUp,ArrowDown,ArrowLeft,ArrowRight,Count}   
 	
 	public class TouchButtonClass
@@ -88,7 +88,7 @@ public class TouchControl : MonoBehaviour
 	{
 		InterfaceHelpers.UpdateInterfacePlane
 			(TouchButton[(int)p].bTransform, 
-			new Vector2(TouchButton[(int)p].bPosition.x, TouchButton[(int)p].bPosition.y), 
+			TouchButton[(int)p].bPosition, 
 			new Vector2(bSize, bSize*Main.ResolutionAspect),
 			25.0f);      	
 	}
@@ -129,9 +129,9 @@ public class TouchControl : MonoBehaviour
 	public static Vector2 GetHVBasedOnTouch(bool discrete)
 	{ 
 		int h = 0, v = 0; 
-		bool[] ccb_arr = new bool[4], scb_arr = new bool[4]; //Current Channel Button Array, Second Current Button Array
+		bool[] ccb_arr = new bool[(int)Part.Count], scb_arr = new bool[(int)Part.Count]; //Current Channel Button Array, Second Current Button Array
 		// Index i runs in Part order, so slots 0 to 3 mean Up, Down, Left and Right.
-		for(int i = 0; i < 4; i++)
+		for(int i = 0; i < (int)Part.Count; i++)
 		{
 			ccb_arr[i] = IsPointInButton(Main.TouchPosition, i);
 			scb_arr[i] = IsPointInButton(Main.Touch2Position, i);
@@ -165,6 +165,6 @@ public class TouchControl : MonoBehaviour
 			else if(scb_arr[1])    {v = -1;}
 		}
 		
-		return new Vector2((float)h, (float)v);
+		return new Vector2(h, v);
 	}
 }
