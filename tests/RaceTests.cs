@@ -7,7 +7,7 @@ using Xunit;
 using static Run;
 
 /// <summary>
-/// The race: the track (issue 4), the player's car (issue 5), driving, checkpoints, places and the finish (issue 7).
+/// The race: the track, the player's car, driving, checkpoints, places and the finish.
 /// </summary>
 public class RaceTests
 {
