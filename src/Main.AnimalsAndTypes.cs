@@ -385,9 +385,9 @@ public partial class Main : MonoBehaviour
 		Vector3 CenterOffset = new Vector3(TerrainSizeHalf,0.0f,TerrainSizeHalf);
 		int nx = GetSquareXNumber(n);
 		int nz = GetSquareZNumber(n);
-		float SectoSize = GetSquareSize();
+		float SectorSize = GetSquareSize();
 		
-		return new Vector3((nx + 0.5f)*SectoSize,0.0f,(nz + 0.5f)*SectoSize)-CenterOffset;
+		return new Vector3((nx + 0.5f)*SectorSize,0.0f,(nz + 0.5f)*SectorSize)-CenterOffset;
 	}
 	
 	public class BatchElementClass

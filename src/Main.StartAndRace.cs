@@ -285,18 +285,18 @@ public partial class Main: MonoBehaviour {
 		int zP = Mathf.Clamp (currentZ - 1,0,max);
 		int zN = Mathf.Clamp (currentZ + 1,0,max);
 		
-		int CategoryStart = currentZ * SectorsResolution;
-		int CategoryStartZP = zP * SectorsResolution;
-		int CategoryStartZN = zN * SectorsResolution;
+		int RowStart = currentZ * SectorsResolution;
+		int RowStartZP = zP * SectorsResolution;
+		int RowStartZN = zN * SectorsResolution;
 		
-		int CurrentSquareNumber = CategoryStart + xP;
-		int CurrentSquareNumber2 = CategoryStart + xN;
-		int CurrentSquareNumber3 = CategoryStartZP + currentX;
-		int CurrentSquareNumber4 = CategoryStartZN + currentX;
-		int CurrentSquareNumber5 = CategoryStartZP + xP;
-		int CurrentSquareNumber6 = CategoryStartZP + xN;
-		int CurrentSquareNumber7 = CategoryStartZN + xP;
-		int CurrentSquareNumber8 = CategoryStartZN + xN;
+		int CurrentSquareNumber = RowStart + xP;
+		int CurrentSquareNumber2 = RowStart + xN;
+		int CurrentSquareNumber3 = RowStartZP + currentX;
+		int CurrentSquareNumber4 = RowStartZN + currentX;
+		int CurrentSquareNumber5 = RowStartZP + xP;
+		int CurrentSquareNumber6 = RowStartZP + xN;
+		int CurrentSquareNumber7 = RowStartZN + xP;
+		int CurrentSquareNumber8 = RowStartZN + xN;
 		
 		return sn == CarSquareNumber[CarNumber] || sn == CurrentSquareNumber || sn == CurrentSquareNumber2 || sn == CurrentSquareNumber3 || sn == CurrentSquareNumber4 || sn == CurrentSquareNumber5 || sn == CurrentSquareNumber6 || sn == CurrentSquareNumber7 || sn == CurrentSquareNumber8;
 	}
